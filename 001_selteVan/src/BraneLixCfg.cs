@@ -62,7 +62,9 @@ namespace selteVan
             }
 
             foreach(var item in fiscals) {
-                if(item != null && item.PiotPort != item.PiotPort) {
+                int piotPort = item?.PiotPort ?? 0;
+                item?.EnsurePiotPort();
+                if(item != null && piotPort != item.PiotPort) {
                     anyChanged=true;
                 }
             }

@@ -236,10 +236,10 @@ public static System.Text.Encoding	GetDeviceEncoding()
 		errDescription = null;
 		// Device XML replies are decoded as code page 1251 here, not with the 866 device encoding
 		// used for other text.
-		return errXmlAnswer==null || errXmlAnswer.Length==0? 0: GetErrCodeXml( FiscalCommon.GetEncodingWinRU().GetString( errXmlAnswer), out errDescription);
+		return errXmlAnswer==null || errXmlAnswer.Length==0? 0: GetErrCodeXml( FiscalCommon.GetEncodingWinRU().GetString( errXmlAnswer), ref errDescription);
 	}
 	//---------------------------------------------------
-	public static int	GetErrCodeXml( string errXmlAnswer, out string errDescription)
+	public static int	GetErrCodeXml( string errXmlAnswer, ref string errDescription)
 	{
 		errDescription = null;
 		var errCode= GetErrCodeXml( errXmlAnswer);

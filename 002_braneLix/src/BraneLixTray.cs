@@ -9,9 +9,7 @@ using System.Runtime.Versioning;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading;
-using FiscalCom;
 using selteVan;
-using FiscalSerial;
 using braneLix.Tray;
 
 namespace braneLix
@@ -225,7 +223,7 @@ namespace braneLix
                     ContextMenuStrip = contextMenu,
                     Text = GetTrayTitle(initOK),
                 };
-                notificationIcon.Click += new EventHandler(TrayMouseClick);
+                notificationIcon.MouseClick += new MouseEventHandler(TrayMouseClick);
                 notificationIcon.Visible = true;
                 // If the configuration failed to load, the console stays visible so the error
                 // output can be seen; otherwise it is hidden at start.

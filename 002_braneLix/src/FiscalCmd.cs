@@ -102,7 +102,7 @@ namespace braneLix
 				//
 				// First Reg
                 XmlAttribute? xmlAttr;
-				DateTime?     firstRegistrationFnDate;
+				DateTime     firstRegistrationFnDate;
 
                 XmlElement xmlElem = xmlDoc.DocumentElement;
 				if (xmlElem != null && (xmlAttr = xmlElem.Attributes["DATE"]) != null && xmlAttr.InnerText != null && 0 < xmlAttr.InnerText.Length)
@@ -124,7 +124,7 @@ namespace braneLix
 				if (!fiscalSerialPort.exeCmd(fiscalCmd, out ansver, 1000)) return null;
 				xmlDoc.LoadXml(ansver);
 
-				DateTime? lastRegistrationFnDate;
+				DateTime lastRegistrationFnDate;
 				xmlElem = xmlDoc.DocumentElement;
                 if (xmlElem != null && (xmlAttr = xmlElem.Attributes["DATE"]) != null && xmlAttr.InnerText != null && 0 < xmlAttr.InnerText.Length)
                 {
@@ -372,13 +372,13 @@ namespace braneLix
 					switch (xmlAttr.InnerText)
 					{
 						case "0":
-							fiscalStatus = FiscalShiftStatus.Closed;
+							fiscalStatus = FiscalShiftStatus.FISCAL_SHIFT_CLOSED;
 							break;
 						case "1":
-							fiscalStatus = FiscalShiftStatus.Open;
+							fiscalStatus = FiscalShiftStatus.FISCAL_SHIFT_OPENED;
 							break;
 						default:
-							fiscalStatus = FiscalShiftStatus.Overdue;
+							fiscalStatus = FiscalShiftStatus.FISCAL_SHIFT_OVERDUE;
 							break;
 					}
 
@@ -658,7 +658,7 @@ namespace braneLix
 							char[] nTxt = new char[2] { xmlDoc.InnerText[len], xmlDoc.InnerText[len + 1] };
 							// If a chunk overruns the array, the IndexOutOfRangeException is not
 							// caught here and reaches the caller.
-							oismNotice[readOffset + index] = byte.Parse(nTxt, NumberStyles.HexNumber, CultureInfo.InvariantCulture);
+							oismNotice[readOffset + index] = byte.Parse(new string(nTxt), NumberStyles.HexNumber, CultureInfo.InvariantCulture);
 							++index;
 						}
 					}
@@ -917,7 +917,7 @@ namespace braneLix
 						for (int len = 0; xmlDoc != null && xmlDoc.InnerText != null && len < xmlDoc.InnerText.Length; len += 2)
 						{
 							char[] nTxt = new char[2] { xmlDoc.InnerText[len], xmlDoc.InnerText[len + 1] };
-							ofdNotice[readOffset + index] = byte.Parse(nTxt, NumberStyles.HexNumber, CultureInfo.InvariantCulture);
+							ofdNotice[readOffset + index] = byte.Parse(new string(nTxt), NumberStyles.HexNumber, CultureInfo.InvariantCulture);
 							++index;
 						}
 

@@ -6,11 +6,6 @@ namespace braneLix;
 
 public interface IFiscalSerialPort
 {
-    /// <summary>
-    /// Baud rates are listed fastest first.
-    /// </summary>
-    public static readonly int[] BaudRates = new int[] { 115200, 57600, 38400, 19200, 9600 };
-
     string[] getPortNames();
     string getPortName();
     bool isOpened();

@@ -36,7 +36,7 @@ public class SolrerexStatusUpgradeFW
 
     public int TxtRecordCount => txtRecords.Count;
 
-    private int upgradeState = (int) StatusUpgradeFW.IN_WORK;
+    private int upgradeState = (int) StatusUpgradeFW.PROCESSING;
     private AtomicBool upgradeEnded = new(false);
     
     private long downloadedSize;
@@ -48,7 +48,7 @@ public class SolrerexStatusUpgradeFW
         imgInfoW = imgInfoW_;
         fiscalSN = fiscalSN_;
         
-        txtRecords.Enqueue(new TxtRecord($"Обновление SN {fiscalSN} до FW {imgInfoW.fwVersion}", RecType.LOG));
+        txtRecords.Enqueue(new TxtRecord($"Обновление SN {fiscalSN} до FW {imgInfoW.fwVersion}", RecType.REGULAR));
     }
 
     public TxtRecord[]? getTxtRecords(int startInx_)
@@ -82,13 +82,13 @@ public class SolrerexStatusUpgradeFW
         var newMsg = $"SN {fiscalSN} {txtMsg_}";
         LOG.DEBUG(newMsg);
         // если он уже завершен, тогда не обрабатываем больше. ничего не делаем. Выходим
-        if ((int) IN_WORK != Interlocked.CompareExchange(ref upgradeState, upgradeResult_ ? (int) SUCCESSFUL : (int) UNSUCCESSFUL,
-                (int) IN_WORK))
+        if ((int) PROCESSING != Interlocked.CompareExchange(ref upgradeState, upgradeResult_ ? (int) OK : (int) FAILED,
+                (int) PROCESSING))
         {
             return false;
         }
         
-        txtRecords.Enqueue(new TxtRecord(newMsg, upgradeResult_ ? RecType.RESULT_OK : RecType.RESULT_ERROR));
+        txtRecords.Enqueue(new TxtRecord(newMsg, upgradeResult_ ? RecType.SUCCESS : RecType.ERR));
         // The result record is enqueued before the ended flag is set, so a reader that sees the
         // upgrade as ended already finds the result in the log.
         upgradeEnded.setVal(true);
@@ -103,7 +103,7 @@ public class SolrerexStatusUpgradeFW
             // Once the upgrade has ended, progress is reported as 100 whatever the byte and second
             // counters hold.
             persentProgress_ = 100;  
-            return upgradeState == (int) SUCCESSFUL ? SUCCESSFUL : UNSUCCESSFUL;
+            return upgradeState == (int) OK ? OK : FAILED;
         }
 
         long localDownload = 0;
@@ -117,7 +117,7 @@ public class SolrerexStatusUpgradeFW
         // device reports fewer remaining seconds. At 0 seconds left it contributes 100.
         var extFlash = (MAX_FLASH_SECONDS_30 - restFlashSeconds) / (MAX_FLASH_SECONDS_30 / 100f);
         persentProgress_ = Convert.ToInt32((download + flash + extFlash) / 3);
-        return IN_WORK;
+        return PROCESSING;
     }
 
     public bool setDownloadedBytesImgFW(long downloadedSize_)
@@ -132,13 +132,13 @@ public class SolrerexStatusUpgradeFW
         // zero followed by a new non-zero value logs it again.
         if (0 == oldDownloadedSize && 0 != downloadedSize_)
         {
-            txtRecords.Enqueue(new TxtRecord($"Web, начало загрузки FW {imgInfoW.fwVersion}", RecType.LOG));
+            txtRecords.Enqueue(new TxtRecord($"Web, начало загрузки FW {imgInfoW.fwVersion}", RecType.REGULAR));
         }
         // The completion message is logged once, when the size first reaches the full image size.
         // Repeated full-size reports add nothing.
         if (imgInfoW.imgByteSize <= downloadedSize_ && imgInfoW.imgByteSize > oldDownloadedSize)
         {
-            txtRecords.Enqueue(new TxtRecord($"Web, полностью загружена FW {imgInfoW.fwVersion}", RecType.LOG));
+            txtRecords.Enqueue(new TxtRecord($"Web, полностью загружена FW {imgInfoW.fwVersion}", RecType.REGULAR));
         }
         
         return true;
@@ -153,14 +153,14 @@ public class SolrerexStatusUpgradeFW
         var oldflashSize = Interlocked.Exchange(ref flashedSize, flashingSize_);
         if (0 == oldflashSize && 0 != flashingSize_)
         {
-            txtRecords.Enqueue(new TxtRecord($"ККТ, начало загрузки FW {imgInfoW.fwVersion}", RecType.LOG));
+            txtRecords.Enqueue(new TxtRecord($"ККТ, начало загрузки FW {imgInfoW.fwVersion}", RecType.REGULAR));
         }
         // Reaching the full image size on the device also marks the start of the update phase, so
         // both messages are queued together in this order.
         if (imgInfoW.imgByteSize <= flashingSize_ && imgInfoW.imgByteSize > oldflashSize)
         {
-            txtRecords.Enqueue(new TxtRecord($"ККТ, полностью загружена FW {imgInfoW.fwVersion}", RecType.LOG));
-            txtRecords.Enqueue(new TxtRecord($"ККТ, начало обновления FW {imgInfoW.fwVersion}", RecType.LOG));
+            txtRecords.Enqueue(new TxtRecord($"ККТ, полностью загружена FW {imgInfoW.fwVersion}", RecType.REGULAR));
+            txtRecords.Enqueue(new TxtRecord($"ККТ, начало обновления FW {imgInfoW.fwVersion}", RecType.REGULAR));
         }
         return true;
     }
@@ -177,7 +177,7 @@ public class SolrerexStatusUpgradeFW
         // report of 0 after a report of 0 adds nothing.
         if (0 < oldRestSecond && 0 == restSecond_)
         {
-            txtRecords.Enqueue(new TxtRecord($"ККТ, закончено обновление FW {imgInfoW.fwVersion}", RecType.LOG));
+            txtRecords.Enqueue(new TxtRecord($"ККТ, закончено обновление FW {imgInfoW.fwVersion}", RecType.REGULAR));
         }
         return true;
     }
@@ -204,7 +204,7 @@ public class SolrerexStatusUpgradeFW
         {
         }
         
-        txtRecords.Enqueue(new TxtRecord(txtWarn_, RecType.RESULT_ERROR));
+        txtRecords.Enqueue(new TxtRecord(txtWarn_, RecType.ERR));
         return true;
     }
 }

@@ -1,5 +1,4 @@
 using System.Collections.Concurrent;
-using dkkt_proto;
 
 namespace braneLix
 {

@@ -63,7 +63,7 @@ namespace braneLix
         OismCheckSettings oismCheckSettings = new OismCheckSettings
         {
             OismCheckTimeout = OISMTIMEOUT,
-            OismSkipAnswer = OismSkipAnswer.LockSale
+            OismSkipAnswer = OismSkipAnswer.OismSkipForbid
         };
         uint cdnCodesCheckTimeout = 22;
         uint cdnHealthCheckTimeout = 22;
@@ -752,8 +752,8 @@ namespace braneLix
                 {
                     return true;
                 }
-                return (oismCheckSettings.OismSkipAnswer == OismSkipAnswer.LockSale
-                    || oismCheckSettings.OismSkipAnswer == OismSkipAnswer.Skip);
+                return (oismCheckSettings.OismSkipAnswer == OismSkipAnswer.OismSkipForbid
+                    || oismCheckSettings.OismSkipAnswer == OismSkipAnswer.OismSkipAllow);
             }
         }
 

@@ -13,6 +13,10 @@ internal class SerialPortImp : SerialPort, ISerialPort
 
 public class FiscalSerialPortImpl : IFiscalSerialPort
 {
+    /// <summary>
+    /// Baud rates are listed fastest first.
+    /// </summary>
+    public static readonly int[] BaudRates = new int[] { 115200, 57600, 38400, 19200, 9600 };
     string[] IFiscalSerialPort.getPortNames() => SerialPort.GetPortNames();
     string IFiscalSerialPort.getPortName() => systemSerialPort?.PortName ?? "";
     void IFiscalSerialPort.closeSerialPort() => close();

@@ -167,7 +167,7 @@ namespace braneLix.Tray
             TxtRecord[] txtRecords = null;
             // The out parameter is refreshed on every pass, so the percentage reported below is
             // always the latest one, including after the loop ends.
-            while (StatusUpgradeFW.Flashing ==
+            while (StatusUpgradeFW.PROCESSING ==
                    (statusUpgradeFW = currFormCtrl.getStatusUpgradeFW(out persentProgress)))
             {
                 if (worker.CancellationPending == true)
@@ -436,7 +436,7 @@ namespace braneLix.Tray
         private bool startMonitorUpgradeFW(out StatusUpgradeFW statusUpgrade)
         {
             int progress;
-            if (StatusUpgradeFW.Flashing != (statusUpgrade = currFormCtrl.getStatusUpgradeFW(out progress)))
+            if (StatusUpgradeFW.PROCESSING != (statusUpgrade = currFormCtrl.getStatusUpgradeFW(out progress)))
             {
                 return false;
             }
@@ -582,7 +582,7 @@ namespace braneLix.Tray
 
             StatusUpgradeFW statusUpgrade = 0;
             if (startMonitorUpgradeFW(out statusUpgrade)
-                && StatusUpgradeFW.Flashing == statusUpgrade)
+                && StatusUpgradeFW.PROCESSING == statusUpgrade)
             {
                 return;
             }
@@ -619,7 +619,7 @@ namespace braneLix.Tray
 
             StatusUpgradeFW statusUpgrade = 0;
             if (startMonitorUpgradeFW(out statusUpgrade)
-                && StatusUpgradeFW.Flashing == statusUpgrade)
+                && StatusUpgradeFW.PROCESSING == statusUpgrade)
             {
                 return;
             }
@@ -874,7 +874,7 @@ namespace braneLix.Tray
             }
 
             int progr;
-            return (StatusUpgradeFW.Flashing == (statusUpgrade_  = getStatusUpgradeFW(out progr)));
+            return (StatusUpgradeFW.PROCESSING == (statusUpgrade_  = getStatusUpgradeFW(out progr)));
         }
 
 

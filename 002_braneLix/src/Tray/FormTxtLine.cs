@@ -126,10 +126,10 @@ namespace braneLix.Tray
             FormTxtLine result = null;
             switch (txtRec.recType)
             {
-                case TxtRecord.RecType.Err:
+                case TxtRecord.RecType.ERR:
                     result = new FormTxtLine(txt, HorizontalAlignment.Left, Color.Red, true);
                     break;
-                case TxtRecord.RecType.Info:
+                case TxtRecord.RecType.SUCCESS:
                     result = new FormTxtLine(txt, HorizontalAlignment.Left, Color.Green, true);
                     break;
                 // Records of any other type get the default black, non-bold line.

@@ -1,0 +1,298 @@
+using System.Collections.Concurrent;
+using System.Net;
+using System.Net.Sockets;
+using System.Xml;
+using selteVan;
+
+namespace braneLix;
+
+/// <summary>
+/// One register on its own thread: finds the COM port whose register has the configured MAC,
+/// keeps its status for the tray menu, runs the info window's command packs and bridges the POS
+/// socket (SocketPort) to the register.
+/// </summary>
+public class FiscalWorker
+{
+    const int LINK_CHECK_MILLIS = 5000;
+    const int FIND_TIMEOUT_MILLIS = 500;
+
+    /// <summary>COM ports held by a worker or by the search, so that nobody else opens them.</summary>
+    static readonly ConcurrentDictionary<string, object> portOwners = new();
+
+    public readonly FiscalThreadStatus status;
+    public readonly IFiscalSerialPort serialPort;
+    public readonly FiscalCmd fiscalCmd = new();
+    public readonly ConcurrentQueue<IExeCmdPack> cmdPacks = new();
+    public readonly PiotService piotService;
+    public Action<string?, string, ConcurrentQueue<IExeCmdPack>>? setFiscalInfo;
+    readonly StopRequired stopRequired = new();
+    readonly FiscalComPortNames comPorts;
+    readonly List<TcpClient> posClients = new();
+    TcpListener? posListener;
+    Thread? thread;
+    long lastLinkCheck;
+
+    public FiscalWorker(SocketPort2Fiscal fiscal, FiscalComPortNames comPorts_, FiscalComFlashTime flashTime, IFiscalSerialPort serialPort_)
+    {
+        StopRequired stop = stopRequired;
+        status = new FiscalThreadStatus(ref stop, fiscal, flashTime);
+        comPorts = comPorts_;
+        serialPort = serialPort_;
+        piotService = new PiotService(fiscal.PiotPort);
+    }
+
+    public void Start()
+    {
+        thread = new Thread(run) { IsBackground = true, Name = "Fiscal " + status.FiscalMac };
+        thread.Start();
+    }
+
+    public void Stop()
+    {
+        stopRequired.setStopRequired();
+        thread?.Join(10000);
+    }
+
+    void run()
+    {
+        piotService.Start();
+        while (!stopRequired.isStopRequired())
+        {
+            try
+            {
+                if (!serialPort.isOpened() && FiscalCommon.GetTickMillis() - lastLinkCheck > LINK_CHECK_MILLIS)
+                {
+                    lastLinkCheck = FiscalCommon.GetTickMillis();
+                    connect();
+                }
+                status.updateTxt();
+                setFiscalInfo?.Invoke(status.FiscalMac, status.getTxtStatus() ?? "", cmdPacks);
+                bool busy = runCmdPack() | servePOS();
+                piotService.Process();
+                checkLink();
+                if (!busy)
+                    Thread.Sleep(50);
+            }
+            catch (Exception e) when (!stopRequired.isStopRequired())
+            {
+                LOG.WARN($"Fiscal {status.FiscalMac}: '{e.Message}'");
+                disconnect();
+            }
+            catch (Exception)
+            {
+            }
+        }
+        disconnect();
+        posListener?.Stop();
+        posClients.ForEach(c => c.Close());
+        piotService.Dispose();
+    }
+
+    /// <summary>Opens the COM port of the register with this worker's MAC.</summary>
+    public bool connect()
+    {
+        string? portName = FindFiscal(serialPort, comPorts, this, mac => mac == status.FiscalMac, stopRequired, out _, out string serial, out string ver);
+        if (portName == null)
+            return false;
+        LOG.INFO($"Fiscal {status.FiscalMac} SN:{serial} FW:{ver} on {portName}");
+        status.setFiscalSN(serial, ver);
+        fiscalCmd.reloadFiscalStatus(serialPort);
+        lastLinkCheck = FiscalCommon.GetTickMillis();
+        return true;
+    }
+
+    void disconnect()
+    {
+        string portName = serialPort.getPortName();
+        if (serialPort.isOpened())
+            LOG.WARN($"Fiscal {status.FiscalMac}: close {portName}");
+        serialPort.closeSerialPort();
+        portOwners.TryRemove(portName, out _);
+        fiscalCmd.resetObj();
+        status.resetObj();
+    }
+
+    /// <summary>A register that stops answering is closed, and the search starts again.</summary>
+    void checkLink()
+    {
+        if (!serialPort.isOpened() || FiscalCommon.GetTickMillis() - lastLinkCheck < LINK_CHECK_MILLIS)
+            return;
+        lastLinkCheck = FiscalCommon.GetTickMillis();
+        if (!serialPort.exeCmd(FiscalCmd.FISCAL_CMD_VER, out string answer, FIND_TIMEOUT_MILLIS * 2) || !FiscalCmd.IsXmlOK(answer))
+        {
+            LOG.WARN($"Fiscal {status.FiscalMac}: no answer '{answer}'");
+            disconnect();
+        }
+    }
+
+    /// <summary>
+    /// Tries every listed COM port that nobody holds, fastest baud rate first, and keeps the port
+    /// open whose register answers GET VER with a MAC that isWanted accepts. Returns its name, or
+    /// null when none answers so.
+    /// </summary>
+    public static string? FindFiscal(IFiscalSerialPort port, FiscalComPortNames comPorts, object owner, Func<string, bool> isWanted,
+        StopRequired stop, out string mac, out string serial, out string ver)
+    {
+        mac = serial = ver = "";
+        foreach (string portName in port.getPortNames())
+        {
+            if (!comPorts.isListed(portName) || !portOwners.TryAdd(portName, owner))
+                continue;
+            foreach (int baudRate in FiscalSerialPortImpl.BaudRates)
+            {
+                if (stop.isStopRequired())
+                    break;
+                try
+                {
+                    port.openSerialPort(portName, baudRate, FIND_TIMEOUT_MILLIS, stop);
+                    if (port.exeCmd(FiscalCmd.FISCAL_CMD_VER, out string answer, FIND_TIMEOUT_MILLIS) && FiscalCmd.IsXmlOK(answer))
+                    {
+                        var xmlDoc = new XmlDocument();
+                        xmlDoc.LoadXml(answer);
+                        XmlElement root = xmlDoc.DocumentElement!;
+                        mac = root.GetAttribute(FiscalCmd.FISCAL_ATTR_MAC);
+                        serial = root.GetAttribute("SERIAL");
+                        ver = root.GetAttribute(FiscalCmd.FISCAL_ATTR_VER);
+                        if (isWanted(mac))
+                            return portName;
+                        LOG.DEBUG($"{portName}: register MAC='{mac}' is not wanted");
+                        port.closeSerialPort();
+                        break;
+                    }
+                }
+                catch (Exception e)
+                {
+                    LOG.TRACE($"{portName} {baudRate}: '{e.Message}'");
+                }
+                port.closeSerialPort();
+            }
+            portOwners.TryRemove(portName, out _);
+        }
+        return null;
+    }
+
+    /// <summary>"Найти и добавить": the port and MAC of a register that no worker serves, or nulls.</summary>
+    public static string? FindNewFiscal(BraneLixCfg cfg, IFiscalSerialPort port, out string? mac)
+    {
+        var known = (cfg.fiscals ?? []).Select(f => f.FiscalMac).ToList();
+        string? portName = FindFiscal(port, new FiscalComPortNames(), port, m => !string.IsNullOrEmpty(m) && !known.Contains(m),
+            new StopRequired(), out string foundMac, out _, out _);
+        port.closeSerialPort();
+        if (portName != null)
+            portOwners.TryRemove(portName, out _);
+        mac = portName == null ? null : foundMac;
+        return portName;
+    }
+
+    /// <summary>Runs one queued pack of the info window command by command.</summary>
+    bool runCmdPack()
+    {
+        if (!cmdPacks.TryDequeue(out IExeCmdPack? pack))
+            return false;
+        pack.setComPort(serialPort.getPortName());
+        while (!stopRequired.isStopRequired() && pack.getLastCmd(out string cmd))
+        {
+            fiscalCmd.exeFiscalCmd(cmd, out string answer, serialPort, pack.getCmdTimeoutMillis());
+            pack.setAnswerAndNextCmd(answer ?? FiscalCmd.GenErrAnswerTxt("Нет ответа ККТ."));
+        }
+        pack.endPack();
+        return true;
+    }
+
+    #region POS bridge
+    /// <summary>
+    /// POS clients send the register's own frames (STX, length little-endian, payload, ETX, LRC)
+    /// on SocketPort and get the register's answer framed the same way.
+    /// </summary>
+    bool servePOS()
+    {
+        if (posListener == null)
+        {
+            try
+            {
+                posListener = new TcpListener(IPAddress.Loopback, status.SocketPort);
+                posListener.Start();
+                status.BlockedSocket = false;
+                LOG.INFO($"POS socket {status.SocketPort} for {status.FiscalMac}");
+            }
+            catch (SocketException e)
+            {
+                if (!status.BlockedSocket)
+                    LOG.WARN($"POS socket {status.SocketPort}: '{e.Message}'");
+                status.BlockedSocket = true;
+                posListener = null;
+                return false;
+            }
+        }
+        while (posListener.Pending())
+            posClients.Add(new TcpClient { Client = posListener.AcceptSocket(), ReceiveTimeout = 2000 });
+        bool busy = false;
+        foreach (TcpClient client in posClients.ToArray())
+        {
+            try
+            {
+                if (!client.Connected || (client.Client.Poll(0, SelectMode.SelectRead) && client.Available == 0))
+                {
+                    client.Close();
+                    posClients.Remove(client);
+                    continue;
+                }
+                if (client.Available == 0)
+                    continue;
+                busy = true;
+                NetworkStream stream = client.GetStream();
+                byte[] answer = ReadFrame(stream, out byte[]? cmd) ? exePOS(cmd!) : [FiscalSerialPortImpl.NAK_15];
+                stream.Write(answer, 0, answer.Length);
+            }
+            catch (IOException)
+            {
+                client.Close();
+                posClients.Remove(client);
+            }
+        }
+        return busy;
+    }
+
+    byte[] exePOS(byte[] cmd)
+    {
+        // A command waits while PIOT holds the register, e.g. between encrypt and decrypt.
+        while (piotService.Wait(serialPort) && !stopRequired.isStopRequired())
+            Thread.Sleep(20);
+        if (!fiscalCmd.exeFiscalCmd(cmd, cmd.Length, out byte[] answer, serialPort, piotService) || answer == null)
+            answer = FiscalCmd.GenErrAnswer("Нет ответа ККТ.");
+        piotService.CheckEvent(cmd, cmd.Length, answer);
+        return Frame(answer);
+    }
+
+    /// <summary>Reads one frame; false for a frame whose ETX or LRC is wrong.</summary>
+    public static bool ReadFrame(Stream stream, out byte[]? payload)
+    {
+        payload = null;
+        byte[] head = readExactly(stream, 3);
+        if (head[0] != FiscalSerialPortImpl.STX_2)
+            return false;
+        byte[] rest = readExactly(stream, head[1] + (head[2] << 8) + 2);
+        byte[] frame = [.. head, .. rest];
+        if (rest[rest.Length - 2] != FiscalSerialPortImpl.ETX_3 || rest[rest.Length - 1] != FiscalSerialPortImpl.Calc_LRC(frame, 0, frame.Length - 1))
+            return false;
+        payload = rest.Take(rest.Length - 2).ToArray();
+        return true;
+    }
+
+    public static byte[] Frame(byte[] payload)
+    {
+        byte[] frame = [FiscalSerialPortImpl.STX_2, (byte)(payload.Length % 256), (byte)(payload.Length / 256), .. payload, FiscalSerialPortImpl.ETX_3, 0];
+        frame[frame.Length - 1] = FiscalSerialPortImpl.Calc_LRC(frame, 0, frame.Length - 1);
+        return frame;
+    }
+
+    static byte[] readExactly(Stream stream, int count)
+    {
+        byte[] buffer = new byte[count];
+        for (int read = 0, n; read < count; read += n)
+            if ((n = stream.Read(buffer, read, count - read)) == 0)
+                throw new IOException("POS client closed");
+        return buffer;
+    }
+    #endregion POS bridge
+}
