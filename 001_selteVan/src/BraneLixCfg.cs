@@ -178,7 +178,7 @@ namespace selteVan
             // so an empty list keeps meaning every port.
             bool doUpdateCom = (1==fiscals.Length) 
                 || (1 < fiscals.Length && 0 < fiscalComPorts.names.Count);
-            if(isChanged || doUpdateCom)
+            if(doUpdateCom)
             {
                 if(null!=fiscalComPorts) {
                     isChanged |= fiscalComPorts.addComPort(fiscalCom_);

@@ -29,6 +29,8 @@ public class FiscalWorker
     readonly FiscalComPortNames comPorts;
     readonly List<TcpClient> posClients = new();
     TcpListener? posListener;
+    /// <summary>The PIOT service when its port is served; without it marking is not checked by PIOT.</summary>
+    PiotService? piot;
     Thread? thread;
     long lastLinkCheck;
 
@@ -47,15 +49,13 @@ public class FiscalWorker
         thread.Start();
     }
 
-    public void Stop()
-    {
-        stopRequired.setStopRequired();
-        thread?.Join(10000);
-    }
+    public void Stop() => stopRequired.setStopRequired();
+
+    public void Join() => thread?.Join(10000);
 
     void run()
     {
-        piotService.Start();
+        piot = piotService.Start() ? piotService : null;
         while (!stopRequired.isStopRequired())
         {
             try
@@ -256,11 +256,11 @@ public class FiscalWorker
     byte[] exePOS(byte[] cmd)
     {
         // A command waits while PIOT holds the register, e.g. between encrypt and decrypt.
-        while (piotService.Wait(serialPort) && !stopRequired.isStopRequired())
+        while (piot != null && piot.Wait(serialPort) && !stopRequired.isStopRequired())
             Thread.Sleep(20);
-        if (!fiscalCmd.exeFiscalCmd(cmd, cmd.Length, out byte[] answer, serialPort, piotService) || answer == null)
+        if (!fiscalCmd.exeFiscalCmd(cmd, cmd.Length, out byte[] answer, serialPort, piot) || answer == null)
             answer = FiscalCmd.GenErrAnswer("Нет ответа ККТ.");
-        piotService.CheckEvent(cmd, cmd.Length, answer);
+        piot?.CheckEvent(cmd, cmd.Length, answer);
         return Frame(answer);
     }
 

@@ -36,8 +36,10 @@ public static class Program
 
         FiscalStatusService statusService = new();
         FiscalWorker[] workers = CreateWorkers(cfg, statusService);
-        BraneLixTray tray = new(cfg.fiscals ?? [], new AtomicBool(loaded != null), cfg.httpClientCfg,
-            (sender, e) => exitRequired.Set(), statusService, statusService);
+        BraneLixTray? tray = null;
+        // "Выход" runs on the tray's thread, which owns the tray icon and so disposes it.
+        tray = new(cfg.fiscals ?? [], new AtomicBool(loaded != null), cfg.httpClientCfg,
+            (sender, e) => { tray?.Dispose(); exitRequired.Set(); }, statusService, statusService);
         StartWorkers(workers, tray);
 
         while (!exitRequired.WaitOne(1000))
@@ -60,7 +62,6 @@ public static class Program
         }
         LOG.INFO("Exit.");
         StopWorkers(workers);
-        tray.Dispose();
         LOG.Flush();
         Environment.Exit(0);
     }
@@ -109,5 +110,7 @@ public static class Program
     {
         foreach (FiscalWorker worker in workers)
             worker.Stop();
+        foreach (FiscalWorker worker in workers)
+            worker.Join();
     }
 }

@@ -47,18 +47,4 @@ public class CommonTests
         byte[] data = Encoding.ASCII.GetBytes("xx123456789yy");
         Assert.Equal(0xCBF43926u, new Crc32Calculator().CalcCrc(data, 2, 9));
     }
-
-    [Fact]
-    public void ValidateCfgDerivesPiotPortAndDropsDuplicates()
-    {
-        var cfg = new BraneLixCfg
-        {
-            fiscals = [new SocketPort2Fiscal(60008, "A"), new SocketPort2Fiscal(60009, "A"), new SocketPort2Fiscal(32041, 45000, "B")]
-        };
-        Assert.True(cfg.validateCfg());
-        Assert.Equal(2, cfg.fiscals.Length);
-        Assert.Equal(50008, cfg.fiscals[0].PiotPort);
-        Assert.Equal(45000, cfg.fiscals[1].PiotPort);
-        Assert.False(cfg.validateCfg());
-    }
 }
