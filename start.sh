@@ -22,7 +22,7 @@ grep -q dllmap "$RUN/bin/BraneLix.exe.config" ||
 trap 'kill $(jobs -p) 2>/dev/null || true' EXIT
 python3 "$ROOT/stubs/cloud/cloud.py" --port "$CLOUD_PORT" --data-dir "$RUN/cloud-data" \
     --fw "$RUN/fw.img" --fw-version 1.2.23 2>"$RUN/cloud.log" &
-python3 "$ROOT/stubs/fdo/fdo.py" --ofd "$FDO_PORT" 2>"$RUN/fdo.log" &
+python3 "$ROOT/stubs/fdo/fdo.py" --ofd "$FDO_PORT" --oism $((FDO_PORT + 1)) --okp $((FDO_PORT + 2)) 2>"$RUN/fdo.log" &
 python3 "$ROOT/stubs/device/sim.py" --link /dev/ttyUSB0 --mac 30-00-08-AA-00-01 --serial 0001234567890001 \
     --ver 1.2.22 --fdo-port "$FDO_PORT" --log "$RUN/sim1.log" &
 python3 "$ROOT/stubs/device/sim.py" --link /dev/ttyUSB1 --mac 30-00-08-AA-00-02 --serial 0001234567890002 \

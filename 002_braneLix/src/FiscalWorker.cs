@@ -2,6 +2,9 @@ using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Sockets;
 using System.Xml;
+using Google.Protobuf;
+using Google.Protobuf.WellKnownTypes;
+using prirorix;
 using selteVan;
 
 namespace braneLix;
@@ -69,6 +72,8 @@ public class FiscalWorker
                 setFiscalInfo?.Invoke(status.FiscalMac, status.getTxtStatus() ?? "", cmdPacks);
                 bool busy = runCmdPack() | servePOS();
                 piotService.Process();
+                if (piot != null)
+                    answerPiot(piot);
                 checkLink();
                 if (!busy)
                     Thread.Sleep(50);
@@ -198,6 +203,119 @@ public class FiscalWorker
         pack.endPack();
         return true;
     }
+
+    #region PIOT requests
+    /// <summary>
+    /// Answers the PIOT client's next request exactly once, with the response kind that follows
+    /// the request kind; a request that cannot be served is answered with its error.
+    /// </summary>
+    void answerPiot(PiotService piot)
+    {
+        if (piot.GetNextRequest() is not { } request)
+            return;
+        string payload;
+        try
+        {
+            payload = JsonFormatter.Default.Format(piotAnswer(piot, request));
+        }
+        catch (Exception e)
+        {
+            LOG.WARN($"PIOT {request.Kind}: '{e.Message}'");
+            payload = JsonFormatter.Default.Format(new Error { Code = FiscalCommon.ERR_CODE_NONE_MARK_450, Message = e.Message, Module = "ККТ" });
+        }
+        piot.SendResponse(request.Kind + 1, payload);
+    }
+
+    IMessage piotAnswer(PiotService piot, KktFrame request)
+    {
+        switch (request.Kind)
+        {
+            case KktMessageKind.RequestGetEcrInfo:
+                return readEcrInfo();
+            case KktMessageKind.RequestConnect:
+                JsonParser.Default.Parse<EcrInfo>(request.PayloadJson);
+                piot.ConnectTCPIoT();
+                return new Error { Code = 0 };
+            case KktMessageKind.RequestDisconnect:
+                piot.DisconnectTCPIoT();
+                break;
+            case KktMessageKind.RequestSetImcPermis:
+                piot.SetPermission(JsonParser.Default.Parse<ImcPermission>(request.PayloadJson));
+                break;
+            case KktMessageKind.RequestUpdateSetting:
+                piot.SetSetting(JsonParser.Default.Parse<OismCheckSettings>(request.PayloadJson));
+                break;
+            case KktMessageKind.RequestEncrypt or KktMessageKind.RequestEncrypt1C:
+                return cryptData(piot, "ENCRYPT", JsonParser.Default.Parse<EncryptedData>(request.PayloadJson));
+            case KktMessageKind.RequestDecrypt or KktMessageKind.RequestDecrypt1C:
+                return cryptData(piot, "DECRYPT", JsonParser.Default.Parse<EncryptedData>(request.PayloadJson));
+            case KktMessageKind.RequestSubscribeImcPermission: piot.SubscribeImcPermission = true; break;
+            case KktMessageKind.RequestSubscribeToImcLocal: piot.SubscribeToImcLocal = true; break;
+            case KktMessageKind.RequestSubscribeToImcOnline: piot.SubscribeToImcOnline = true; break;
+            case KktMessageKind.RequestSubscribeToReceiptData: piot.SubscribeToReceiptData = true; break;
+            case KktMessageKind.RequestSubscribeToCashierRegistration: piot.SubscribeToCashierRegistration = true; break;
+            case KktMessageKind.RequestSubscribeToIsmNotice: piot.SubscribeToIsmNotice = true; break;
+            case KktMessageKind.RequestSubscribeToSettings: piot.SubscribeToSettings = true; break;
+            case KktMessageKind.RequestSubscribeToEcrErrors: piot.SubscribeToEcrErrors = true; break;
+            case KktMessageKind.RequestSubscribeToShiftOpening: piot.SubscribeToShiftOpening = true; break;
+            case KktMessageKind.RequestSubscribeToShiftClosing: piot.SubscribeToShiftClosing = true; break;
+            default:
+                throw new InvalidOperationException($"Not a request: {request.Kind}");
+        }
+        return new Empty();
+    }
+
+    EcrInfo readEcrInfo()
+    {
+        SolrerexWebInfo? info = serialPort.isOpened() ? FiscalCmd.ReadWebInfo(serialPort, status.FiscalMac) : null;
+        if (info == null || !FiscalCmd.GetShiftStatus(serialPort, out FiscalShiftStatus shift))
+            return new EcrInfo { Error = new Error { Code = FiscalCommon.ERR_CODE_NONE_MARK_450, Message = "Не подключён ККТ.", Module = "ККТ" } };
+        return new EcrInfo
+        {
+            EcrSerial = info.sn,
+            EcrFwVersion = info.version,
+            EcrInn = info.userINN,
+            FnSerial = info.registrationWebInfo?.lastReg_t1041_snFN ?? "",
+            FnValidityDate = info.fnValidTo?.ToString("yyyy-MM-dd") ?? "",
+            ShiftState = shift switch
+            {
+                FiscalShiftStatus.FISCAL_SHIFT_OPENED => ShiftState.Opened,
+                FiscalShiftStatus.FISCAL_SHIFT_OVERDUE => ShiftState.Expired,
+                _ => ShiftState.Closed,
+            },
+            EcrDateTime = info.currTime.ToString("yyyy-MM-dd HH:mm:ss"),
+            DkktVersion = FiscalCmd.BRANELIX_VER,
+        };
+    }
+
+    /// <summary>
+    /// ENCRYPT holds the register for PIOT (POS commands wait) until the DECRYPT that follows, or
+    /// until the hold expires and Wait resets the FN.
+    /// </summary>
+    EncryptedData cryptData(PiotService piot, string cmdName, EncryptedData request)
+    {
+        string cmd = $"<{cmdName} TYPE='{(int)request.ProtocolType}'><DATA>{request.Data}</DATA></{cmdName}>";
+        fiscalCmd.exeFiscalCmd(cmd, out string answer, serialPort);
+        var result = new EncryptedData { ProtocolType = request.ProtocolType };
+        if (!DataHelper.CheckCmdOK(answer ?? "", out string? data, out Error? error, piot))
+        {
+            result.Error = error;
+            return result;
+        }
+        result.Data = data;
+        if (cmdName == "ENCRYPT")
+        {
+            piot.SetEncryptBlock();
+            piot.HoldTime(PiotService.HOLDENCRYPT_ms);
+        }
+        else
+        {
+            piot.ResetEncryptBlock();
+            piot.HoldTime(PiotService.HOLDOTHER_ms);
+        }
+        return result;
+    }
+    #endregion PIOT requests
 
     #region POS bridge
     /// <summary>

@@ -523,18 +523,18 @@ namespace braneLix
 
                     totalRead += bytesRead;
                 }
-                catch (System.IO.IOException ex) when (ex.InnerException is SocketException se && se.SocketErrorCode == SocketError.TimedOut)
+                catch (System.IO.IOException ex) when (ex.InnerException is SocketException se && se.SocketErrorCode is SocketError.TimedOut or SocketError.WouldBlock)
                 {
-                    // Socket ReceiveTimeout timeout triggered - check readerRunning flag and retry
+                    // Socket ReceiveTimeout timeout triggered (Mono reports it as WouldBlock) - check readerRunning flag and retry
                     if (!readerRunning)
                     {
                         return false; // Reader is stopping
                     }
                     continue; // Retry read operation
                 }
-                catch (SocketException ex) when (ex.SocketErrorCode == SocketError.TimedOut)
+                catch (SocketException ex) when (ex.SocketErrorCode is SocketError.TimedOut or SocketError.WouldBlock)
                 {
-                    // Socket ReceiveTimeout timeout triggered - check readerRunning flag and retry
+                    // Socket ReceiveTimeout timeout triggered (Mono reports it as WouldBlock) - check readerRunning flag and retry
                     if (!readerRunning)
                     {
                         return false; // Reader is stopping

@@ -97,7 +97,7 @@ class Register:
         return (q[0][0], self.date(q[0][1]), q[0][1].strftime('%H:%M')) if q else (0, '', '')
 
     def host(self, name):
-        return f"<OK {name}='{self.a.fdo_host}' PORT='{self.a.fdo_port}'" + (" CLIENT='1'/>" if name == 'OFD' else '/>')
+        return f"<OK {name}='{self.a.fdo_host}' PORT='{self.a.fdo_port + ('OFD', 'OISM', 'OKP').index(name)}'" + (" CLIENT='1'/>" if name == 'OFD' else '/>')
 
     # --- commands ------------------------------------------------------------------------
     def handle(self, text):
@@ -330,7 +330,7 @@ def main():
     p.add_argument('--ver', required=True)
     p.add_argument('--log', help='log file (default stderr)')
     p.add_argument('--fdo-host', default='127.0.0.1', help='OFD/OISM/OKP operator host')
-    p.add_argument('--fdo-port', type=int, default=0, help='OFD/OISM/OKP operator port')
+    p.add_argument('--fdo-port', type=int, default=0, help='OFD operator port; OISM and OKP take the next two')
     p.add_argument('--notices', type=int, default=0, help='notices of each kind queued at start')
     a = p.parse_args()
 
