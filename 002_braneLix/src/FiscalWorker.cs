@@ -18,6 +18,7 @@ public class FiscalWorker
 {
     const int LINK_CHECK_MILLIS = 5000;
     const int FIND_TIMEOUT_MILLIS = 500;
+    const int FDO_POLL_MILLIS = 5000;
 
     /// <summary>COM ports held by a worker or by the search, so that nobody else opens them.</summary>
     static readonly ConcurrentDictionary<string, object> portOwners = new();
@@ -27,6 +28,8 @@ public class FiscalWorker
     public readonly FiscalCmd fiscalCmd = new();
     public readonly ConcurrentQueue<IExeCmdPack> cmdPacks = new();
     public readonly PiotService piotService;
+    /// <summary>Notices for the operators and their answers, served by the FdoBasicThreads.</summary>
+    public readonly ConcurentNotifyFDO notifyOFD = new(), notifyOISM = new(), notifyOKP = new();
     public Action<string?, string, ConcurrentQueue<IExeCmdPack>>? setFiscalInfo;
     readonly StopRequired stopRequired = new();
     readonly FiscalComPortNames comPorts;
@@ -35,7 +38,7 @@ public class FiscalWorker
     /// <summary>The PIOT service when its port is served; without it marking is not checked by PIOT.</summary>
     PiotService? piot;
     Thread? thread;
-    long lastLinkCheck;
+    long lastLinkCheck, lastFdoPoll;
 
     public FiscalWorker(SocketPort2Fiscal fiscal, FiscalComPortNames comPorts_, FiscalComFlashTime flashTime, IFiscalSerialPort serialPort_)
     {
@@ -74,6 +77,7 @@ public class FiscalWorker
                 piotService.Process();
                 if (piot != null)
                     answerPiot(piot);
+                exchangeFDO();
                 checkLink();
                 if (!busy)
                     Thread.Sleep(50);
@@ -203,6 +207,43 @@ public class FiscalWorker
         pack.endPack();
         return true;
     }
+
+    #region FDO exchange
+    /// <summary>
+    /// Loads the operators' answers into the register, then reads its next OFD and OISM notice
+    /// and, when the register asks for it, its OKP request, each only while that kind's queue is
+    /// empty.
+    /// </summary>
+    void exchangeFDO()
+    {
+        if (!serialPort.isOpened() || FiscalCommon.GetTickMillis() - lastFdoPoll < FDO_POLL_MILLIS)
+            return;
+        lastFdoPoll = FiscalCommon.GetTickMillis();
+        try
+        {
+            loadAnswers(notifyOFD, "OFD", FiscalCmd.LoadOfdAnswer);
+            loadAnswers(notifyOISM, "OISM", FiscalCmd.LoadAnswerOISM);
+            loadAnswers(notifyOKP, "OKP", FiscalCmd.LoadAnswerOKP);
+            if (notifyOFD.noticeToFDO.IsEmpty && fiscalCmd.readOfdNotice(serialPort, piot) is { } ofdNotice)
+                notifyOFD.noticeToFDO.Enqueue(ofdNotice);
+            if (notifyOISM.noticeToFDO.IsEmpty && fiscalCmd.readNoticeOISM(serialPort, piot) is { } oismNotice)
+                notifyOISM.noticeToFDO.Enqueue(oismNotice);
+            if (notifyOKP.noticeToFDO.IsEmpty && FiscalCmd.IsNeedUpdateOKP(serialPort) && fiscalCmd.readRequestOKP(serialPort) is { } okpRequest)
+                notifyOKP.noticeToFDO.Enqueue(okpRequest);
+        }
+        catch (ExceptionFiscalErr e)
+        {
+            LOG.WARN($"Fiscal {status.FiscalMac} notices: '{e.Message}'");
+        }
+    }
+
+    void loadAnswers(ConcurentNotifyFDO notify, string fdoName, Func<byte[], IFiscalSerialPort, bool> load)
+    {
+        while (notify.answerFromFDO.TryDequeue(out byte[] answer))
+            if (!load(answer, serialPort))
+                LOG.WARN($"Fiscal {status.FiscalMac}: {fdoName} answer of {answer.Length} bytes not loaded.");
+    }
+    #endregion FDO exchange
 
     #region PIOT requests
     /// <summary>

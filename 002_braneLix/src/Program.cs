@@ -25,6 +25,8 @@ public static class Program
     public static string GetAppInfo() => $"BraneLix {GetAppVersion()} {GetAppArch()}";
 
     static readonly FiscalComFlashTime fiscalComFlashTime = new();
+    static StopRequired fdoStop = new();
+    static FdoBasicThread<ConcurentNotifyFDO>[] fdoThreads = [];
 
     public static void Main()
     {
@@ -97,6 +99,7 @@ public static class Program
         return workers;
     }
 
+    /// <summary>The workers, and one thread per operator kind over all registers' notices.</summary>
     static void StartWorkers(FiscalWorker[] workers, BraneLixTray tray)
     {
         foreach (FiscalWorker worker in workers)
@@ -104,13 +107,25 @@ public static class Program
             worker.setFiscalInfo = tray.setFiscalInfo;
             worker.Start();
         }
+        fdoStop = new StopRequired();
+        fdoThreads =
+        [
+            new(ref fdoStop, workers.Select(w => w.notifyOFD).ToArray(), "OFD", FiscalCommon.Signature_OFD),
+            new(ref fdoStop, workers.Select(w => w.notifyOISM).ToArray(), "OISM", FiscalCommon.Signature_OISM),
+            new(ref fdoStop, workers.Select(w => w.notifyOKP).ToArray(), "OKP", FiscalCommon.Signature_OKP),
+        ];
+        foreach (var fdoThread in fdoThreads)
+            fdoThread.startThread();
     }
 
     static void StopWorkers(FiscalWorker[] workers)
     {
+        fdoStop.setStopRequired();
         foreach (FiscalWorker worker in workers)
             worker.Stop();
         foreach (FiscalWorker worker in workers)
             worker.Join();
+        foreach (var fdoThread in fdoThreads)
+            fdoThread.joinThread();
     }
 }

@@ -13,7 +13,9 @@ class FakeFiscalPort : IFiscalSerialPort
 {
     public string Mac = "30-00-08-AA-00-01";
     public string Serial = "0001234567890001";
-    public string[] PortNames = ["COM7"];
+    static int lastPort;
+    /// <summary>A name of its own, as the workers share which ports they hold.</summary>
+    public string[] PortNames = ["COM" + Interlocked.Increment(ref lastPort)];
     public Func<string, string?>? Answer;
     public readonly List<string> Commands = new();
     string portName = "";

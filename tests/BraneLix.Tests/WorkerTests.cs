@@ -31,7 +31,7 @@ public class WorkerTests
         try
         {
             Assert.True(Net.WaitFor(() => menuText == $"{fiscal.SocketPort} SN:{port.Serial} 1.2.22"), menuText);
-            Assert.Equal("COM7", port.getPortName());
+            Assert.Equal(port.PortNames[0], port.getPortName());
 
             using var client = new TcpClient("127.0.0.1", fiscal.SocketPort);
             NetworkStream stream = client.GetStream();
@@ -79,17 +79,17 @@ public class WorkerTests
     [Fact]
     public void FindFiscalSkipsWrongMacAndSilentPorts()
     {
-        var port = new FakeFiscalPort { PortNames = ["COM1", "COM2", "COM3"] };
+        var port = new FakeFiscalPort { PortNames = ["COM-silent", "COM-other", "COM-wanted"] };
         port.Answer = cmd => port.getPortName() switch
         {
-            "COM1" => null,
-            "COM2" => "<OK VER='1.2.22' MAC='30-00-08-AA-00-09' SERIAL='9'/>",
+            "COM-silent" => null,
+            "COM-other" => "<OK VER='1.2.22' MAC='30-00-08-AA-00-09' SERIAL='9'/>",
             _ => port.Default(cmd),
         };
         Assert.Null(FiscalWorker.FindFiscal(port, new FiscalComPortNames(), this, mac => mac == "30-00-08-AA-00-05",
             new StopRequired(), out _, out _, out _));
         Assert.False(port.isOpened());
-        Assert.Equal("COM3", FiscalWorker.FindFiscal(port, new FiscalComPortNames(), this, mac => mac == port.Mac,
+        Assert.Equal("COM-wanted", FiscalWorker.FindFiscal(port, new FiscalComPortNames(), this, mac => mac == port.Mac,
             new StopRequired(), out string mac, out string serial, out string ver));
         Assert.Equal((port.Mac, port.Serial, "1.2.22"), (mac, serial, ver));
     }
@@ -102,7 +102,7 @@ public class WorkerTests
         Assert.Null(FiscalWorker.FindNewFiscal(cfg, port, out string? mac));
         Assert.Null(mac);
         cfg.fiscals[0].FiscalMac = "30-00-08-AA-00-05";
-        Assert.Equal("COM7", FiscalWorker.FindNewFiscal(cfg, port, out mac));
+        Assert.Equal(port.PortNames[0], FiscalWorker.FindNewFiscal(cfg, port, out mac));
         Assert.Equal(port.Mac, mac);
         Assert.False(port.isOpened());
     }
