@@ -7,6 +7,40 @@ using System.Text.Json.Serialization;
 namespace selteVan
 {
     /// <summary>
+    /// The cloud account over HTTP: status reports and firmware blocks are posted as JSON to the
+    /// base address (https when set, else http) + postApi or postApiDownloadFW.
+    /// </summary>
+    public class BraneLixRestClient
+    {
+        static readonly HttpClient httpClient = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
+        readonly SolrerexHttpClientCfg httpClientCfg;
+
+        public BraneLixRestClient(SolrerexHttpClientCfg httpClientCfg_) {
+            httpClientCfg = httpClientCfg_;
+        }
+
+        public BraneLixRestAnswer postWebInfo(SolrerexWebInfo webInfo) {
+            return BraneLixRestAnswer.FromJSON(post(httpClientCfg.postApi, webInfo));
+        }
+
+        public ImgDownloadFW_Answer postDownloadFW(ImgDownloadFW_Req downloadReq, string postApiDownloadFW) {
+            return ImgDownloadFW_Answer.FromJSON(post(postApiDownloadFW, downloadReq));
+        }
+
+        /// <summary>The answer's text; throws when the cloud cannot be reached or refuses.</summary>
+        string post<T>(string postApi, T content) {
+            string baseAddress = braneLix.LogSender.ResolveBaseAddress(httpClientCfg, out _);
+            if (string.IsNullOrEmpty(baseAddress)) {
+                throw new InvalidOperationException("Не задан адрес сервера ЛК.");
+            }
+            using (HttpResponseMessage response = httpClient.PostAsJsonAsync(baseAddress + postApi, content).Result) {
+                response.EnsureSuccessStatusCode();
+                return response.Content.ReadAsStringAsync().Result;
+            }
+        }
+    }
+
+    /// <summary>
     /// Licence identifier: serial number and creation time.
     /// </summary>
     public class SolrerexLicenseId {

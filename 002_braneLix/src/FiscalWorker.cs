@@ -19,6 +19,7 @@ public class FiscalWorker
     const int LINK_CHECK_MILLIS = 5000;
     const int FIND_TIMEOUT_MILLIS = 500;
     const int FDO_POLL_MILLIS = 5000;
+    const int WEB_INFO_MILLIS = 5 * 60 * 1000;
 
     /// <summary>COM ports held by a worker or by the search, so that nobody else opens them.</summary>
     static readonly ConcurrentDictionary<string, object> portOwners = new();
@@ -31,6 +32,8 @@ public class FiscalWorker
     /// <summary>Notices for the operators and their answers, served by the FdoBasicThreads.</summary>
     public readonly ConcurentNotifyFDO notifyOFD = new(), notifyOISM = new(), notifyOKP = new();
     public Action<string?, string, ConcurrentQueue<IExeCmdPack>>? setFiscalInfo;
+    public BraneLixWebThread? webThread;
+    public FiscalStatusService? statusService;
     readonly StopRequired stopRequired = new();
     readonly FiscalComPortNames comPorts;
     readonly List<TcpClient> posClients = new();
@@ -38,7 +41,7 @@ public class FiscalWorker
     /// <summary>The PIOT service when its port is served; without it marking is not checked by PIOT.</summary>
     PiotService? piot;
     Thread? thread;
-    long lastLinkCheck, lastFdoPoll;
+    long lastLinkCheck, lastFdoPoll, lastWebInfo;
 
     public FiscalWorker(SocketPort2Fiscal fiscal, FiscalComPortNames comPorts_, FiscalComFlashTime flashTime, IFiscalSerialPort serialPort_)
     {
@@ -78,6 +81,7 @@ public class FiscalWorker
                 if (piot != null)
                     answerPiot(piot);
                 exchangeFDO();
+                cloudJobs();
                 checkLink();
                 if (!busy)
                     Thread.Sleep(50);
@@ -107,6 +111,7 @@ public class FiscalWorker
         status.setFiscalSN(serial, ver);
         fiscalCmd.reloadFiscalStatus(serialPort);
         lastLinkCheck = FiscalCommon.GetTickMillis();
+        lastWebInfo = 0;
         return true;
     }
 
@@ -145,7 +150,7 @@ public class FiscalWorker
         mac = serial = ver = "";
         foreach (string portName in port.getPortNames())
         {
-            if (!comPorts.isListed(portName) || !portOwners.TryAdd(portName, owner))
+            if (!comPorts.isListed(portName) || portOwners.GetOrAdd(portName, owner) != owner)
                 continue;
             foreach (int baudRate in FiscalSerialPortImpl.BaudRates)
             {
@@ -207,6 +212,46 @@ public class FiscalWorker
         pack.endPack();
         return true;
     }
+
+    #region Cloud
+    /// <summary>
+    /// The status report goes to the cloud at link and every few minutes; a licence the cloud
+    /// holds for this register is set; a downloaded firmware image is flashed.
+    /// </summary>
+    void cloudJobs()
+    {
+        if (!serialPort.isOpened())
+            return;
+        if (webThread != null && FiscalCommon.GetTickMillis() - lastWebInfo >= WEB_INFO_MILLIS)
+        {
+            lastWebInfo = FiscalCommon.GetTickMillis();
+            if (FiscalCmd.ReadWebInfo(serialPort, status.FiscalMac) is { } webInfo)
+                webThread.postWebInfo(webInfo);
+        }
+        if (status.pullSolrerexLicense() is { } license)
+            FiscalCmd.SetSolrerexLicense(license.activeSolrerexLicense, serialPort);
+        if (statusService == null)
+            return;
+        FiscalDownloadStatuses downloads = statusService.downloadStatuses;
+        FlashImgFW? imgFW;
+        lock (downloads)
+            imgFW = downloads.getImgFWtoFlash(status.FiscalMac);
+        if (imgFW != null)
+            flashFW(imgFW);
+    }
+
+    /// <summary>Flashes the image, reopens the port after the register's restart and ends the upgrade.</summary>
+    void flashFW(FlashImgFW imgFW)
+    {
+        bool flashed = fiscalCmd.flashImgFW(serialPort, imgFW, status);
+        serialPort.closeSerialPort();
+        bool linked = connect();
+        if (flashed && linked && !string.IsNullOrEmpty(imgFW.solrerexLicense_Setlic))
+            status.pushSolrerexLicense(new NewSolrerexLicense { solrerexSN = imgFW.fiscalSN, activeSolrerexLicense = imgFW.solrerexLicense_Setlic });
+        statusService!.endUpgradeFW(status.FiscalMac, flashed && linked, flashed && linked
+            ? $"установлена FW {imgFW.fwVersion}." : $"не удалось установить FW {imgFW.fwVersion}.");
+    }
+    #endregion Cloud
 
     #region FDO exchange
     /// <summary>

@@ -27,6 +27,7 @@ public static class Program
     static readonly FiscalComFlashTime fiscalComFlashTime = new();
     static StopRequired fdoStop = new();
     static FdoBasicThread<ConcurentNotifyFDO>[] fdoThreads = [];
+    static BraneLixWebThread? webThread;
 
     public static void Main()
     {
@@ -42,7 +43,7 @@ public static class Program
         // "Выход" runs on the tray's thread, which owns the tray icon and so disposes it.
         tray = new(cfg.fiscals ?? [], new AtomicBool(loaded != null), cfg.httpClientCfg,
             (sender, e) => { tray?.Dispose(); exitRequired.Set(); }, statusService, statusService);
-        StartWorkers(workers, tray);
+        StartWorkers(workers, tray, cfg, statusService);
 
         while (!exitRequired.WaitOne(1000))
         {
@@ -59,7 +60,7 @@ public static class Program
             cfg = newCfg;
             LOG.minLogLevel = cfg.minLogLevel;
             workers = CreateWorkers(cfg, statusService);
-            StartWorkers(workers, tray);
+            StartWorkers(workers, tray, cfg, statusService);
             tray.updateTray(cfg.fiscals ?? [], new AtomicBool(true), cfg.httpClientCfg);
         }
         LOG.INFO("Exit.");
@@ -99,12 +100,19 @@ public static class Program
         return workers;
     }
 
-    /// <summary>The workers, and one thread per operator kind over all registers' notices.</summary>
-    static void StartWorkers(FiscalWorker[] workers, BraneLixTray tray)
+    /// <summary>
+    /// The workers, the cloud's thread, and one thread per operator kind over all registers'
+    /// notices.
+    /// </summary>
+    static void StartWorkers(FiscalWorker[] workers, BraneLixTray tray, BraneLixCfg cfg, FiscalStatusService statusService)
     {
+        webThread = new BraneLixWebThread(new BraneLixRestClient(cfg.httpClientCfg), statusService);
+        webThread.Start();
         foreach (FiscalWorker worker in workers)
         {
             worker.setFiscalInfo = tray.setFiscalInfo;
+            worker.webThread = webThread;
+            worker.statusService = statusService;
             worker.Start();
         }
         fdoStop = new StopRequired();
@@ -121,11 +129,13 @@ public static class Program
     static void StopWorkers(FiscalWorker[] workers)
     {
         fdoStop.setStopRequired();
+        webThread?.Stop();
         foreach (FiscalWorker worker in workers)
             worker.Stop();
         foreach (FiscalWorker worker in workers)
             worker.Join();
         foreach (var fdoThread in fdoThreads)
             fdoThread.joinThread();
+        webThread?.Join();
     }
 }
