@@ -275,10 +275,13 @@ public class FiscalWorker
                 notifyOISM.noticeToFDO.Enqueue(oismNotice);
             if (notifyOKP.noticeToFDO.IsEmpty && FiscalCmd.IsNeedUpdateOKP(serialPort) && fiscalCmd.readRequestOKP(serialPort) is { } okpRequest)
                 notifyOKP.noticeToFDO.Enqueue(okpRequest);
+            status.ErrFN = false;
         }
         catch (ExceptionFiscalErr e)
         {
+            // The FN refused to hand out its notices: the menu shows the register in error.
             LOG.WARN($"Fiscal {status.FiscalMac} notices: '{e.Message}'");
+            status.ErrFN = true;
         }
     }
 

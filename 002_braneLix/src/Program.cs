@@ -56,7 +56,7 @@ public static class Program
             if (newCfg == null || 0 == BraneLixCfg.Compare(cfg, newCfg))
                 continue;
             LOG.INFO("BraneLix.cfg changed, reload.");
-            StopWorkers(workers);
+            StopWorkers(workers, statusService);
             cfg = newCfg;
             LOG.minLogLevel = cfg.minLogLevel;
             workers = CreateWorkers(cfg, statusService);
@@ -64,7 +64,7 @@ public static class Program
             tray.updateTray(cfg.fiscals ?? [], new AtomicBool(true), cfg.httpClientCfg);
         }
         LOG.INFO("Exit.");
-        StopWorkers(workers);
+        StopWorkers(workers, statusService);
         LOG.Flush();
         Environment.Exit(0);
     }
@@ -126,8 +126,11 @@ public static class Program
             fdoThread.startThread();
     }
 
-    static void StopWorkers(FiscalWorker[] workers)
+    static void StopWorkers(FiscalWorker[] workers, FiscalStatusService statusService)
     {
+        FiscalDownloadStatuses downloads = statusService.downloadStatuses;
+        lock (downloads)
+            downloads.resetDownloads(statusService);
         fdoStop.setStopRequired();
         webThread?.Stop();
         foreach (FiscalWorker worker in workers)
