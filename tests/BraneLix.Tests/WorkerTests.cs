@@ -53,6 +53,30 @@ public class WorkerTests
     }
 
     [Fact]
+    public void SilentRegisterIsClosedAndSoughtAgain()
+    {
+        var port = new FakeFiscalPort();
+        var worker = new FiscalWorker(new SocketPort2Fiscal(Net.FreePort(), 1, port.Mac), new FiscalComPortNames(), new FiscalComFlashTime(), port);
+        string? menuText = null;
+        worker.setFiscalInfo = (mac, txt, queue) => menuText = txt;
+        worker.Start();
+        try
+        {
+            Assert.True(Net.WaitFor(() => !string.IsNullOrEmpty(menuText)));
+            port.Answer = cmd => null;
+            Assert.True(Net.WaitFor(() => menuText == "" && !port.isOpened(), 8000));
+            Assert.Null(worker.status.getFiscalSN());
+            port.Answer = null;
+            Assert.True(Net.WaitFor(() => !string.IsNullOrEmpty(menuText), 8000));
+        }
+        finally
+        {
+            worker.Stop();
+            worker.Join();
+        }
+    }
+
+    [Fact]
     public void InfoWindowPackRunsCommandByCommand()
     {
         var port = new FakeFiscalPort { Answer = cmd => cmd == "<GET PRINTER='?'/>" ? "<OK PAPER='80'/>" : new FakeFiscalPort().Default(cmd) };
