@@ -77,9 +77,11 @@ public class FiscalWorker
                 status.updateTxt();
                 setFiscalInfo?.Invoke(status.FiscalMac, status.getTxtStatus() ?? "", cmdPacks);
                 bool busy = runCmdPack() | servePOS();
-                piotService.Process();
                 if (piot != null)
+                {
+                    piot.Process();
                     answerPiot(piot);
+                }
                 exchangeFDO();
                 cloudJobs();
                 checkLink();
@@ -121,7 +123,7 @@ public class FiscalWorker
         if (serialPort.isOpened())
             LOG.WARN($"Fiscal {status.FiscalMac}: close {portName}");
         serialPort.closeSerialPort();
-        portOwners.TryRemove(portName, out _);
+        releasePort(portName, this);
         fiscalCmd.resetObj();
         status.resetObj();
     }
@@ -180,10 +182,13 @@ public class FiscalWorker
                 }
                 port.closeSerialPort();
             }
-            portOwners.TryRemove(portName, out _);
+            releasePort(portName, owner);
         }
         return null;
     }
+
+    static void releasePort(string portName, object owner)
+        => ((ICollection<KeyValuePair<string, object>>)portOwners).Remove(new(portName, owner));
 
     /// <summary>"Найти и добавить": the port and MAC of a register that no worker serves, or nulls.</summary>
     public static string? FindNewFiscal(BraneLixCfg cfg, IFiscalSerialPort port, out string? mac)
@@ -193,7 +198,7 @@ public class FiscalWorker
             new StopRequired(), out string foundMac, out _, out _);
         port.closeSerialPort();
         if (portName != null)
-            portOwners.TryRemove(portName, out _);
+            releasePort(portName, port);
         mac = portName == null ? null : foundMac;
         return portName;
     }
