@@ -86,7 +86,7 @@ static class Net
         return buffer;
     }
 
-    public static bool WaitFor(Func<bool> condition, int millis = 5000)
+    public static bool WaitFor(Func<bool> condition, int millis = 10000)
     {
         for (var end = DateTime.Now.AddMilliseconds(millis); DateTime.Now < end; Thread.Sleep(20))
             if (condition())

@@ -64,14 +64,15 @@ public class FdoTests
 
     static string WholeNotice(string cmd) => $"<OK LENGTH='{Notice.Length}'>{FiscalCommon.TxtHexFromBytes(Notice)}</OK>";
 
-    static void Exchange(FakeFiscalPort register, int millis)
+    /// <summary>Runs the worker and the OFD thread until done, or for millis at the most.</summary>
+    static void Exchange(FakeFiscalPort register, Func<bool> done, int millis)
     {
         var worker = new FiscalWorker(new SocketPort2Fiscal(Net.FreePort(), 1, register.Mac), new FiscalComPortNames(), new FiscalComFlashTime(), register);
         var stop = new StopRequired();
         var ofdThread = new FdoBasicThread<ConcurentNotifyFDO>(ref stop, [worker.notifyOFD], "OFD", FiscalCommon.Signature_OFD);
         worker.Start();
         ofdThread.startThread();
-        Thread.Sleep(millis);
+        Net.WaitFor(done, millis);
         stop.setStopRequired();
         worker.Stop();
         worker.Join();
@@ -89,7 +90,7 @@ public class FdoTests
     {
         using var ofd = new FakeOperator(FiscalCommon.Signature_OFD, [0x0B, 0x0C]);
         FakeFiscalPort register = RegisterWithNotice(ofd.Port, WholeNotice);
-        Exchange(register, 6500);
+        Exchange(register, () => Loads(register).Length > 0, 15000);
         Assert.Equal(Notice, Assert.Single(ofd.Received));
         string load = Assert.Single(Loads(register));
         Assert.Equal($"<DO OFD='LOAD' LENGTH='32'>{FiscalCommon.TxtHexFromBytes(FiscalCommon.Signature_OFD)}{new string('0', 40)}0200000000000B0C</DO>", load);
@@ -100,7 +101,7 @@ public class FdoTests
     {
         using var ofd = new FakeOperator(FiscalCommon.Signature_OISM, [0x0B]);
         FakeFiscalPort register = RegisterWithNotice(ofd.Port, WholeNotice);
-        Exchange(register, 6500);
+        Exchange(register, () => false, 6500);
         Assert.NotEmpty(ofd.Received);
         Assert.Empty(Loads(register));
     }
@@ -110,7 +111,7 @@ public class FdoTests
     {
         using var ofd = new FakeOperator(FiscalCommon.Signature_OFD, [0x0B]);
         FakeFiscalPort register = RegisterWithNotice(ofd.Port, cmd => $"<OK LENGTH='{Notice.Length}'>A1A2</OK>");
-        Exchange(register, 1500);
+        Exchange(register, () => false, 1500);
         Assert.Empty(ofd.Received);
         Assert.Empty(Loads(register));
     }
