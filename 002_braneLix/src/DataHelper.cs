@@ -1,4 +1,5 @@
 using prirorix;
+using selteVan;
 using System.Text.RegularExpressions;
 
 namespace braneLix
@@ -14,15 +15,14 @@ namespace braneLix
         {
             data = null;
             error = null;
-            if (!string.IsNullOrEmpty(answer) && answer.TrimStart().StartsWith("<OK", StringComparison.OrdinalIgnoreCase))
+            if (FiscalCmd.IsXmlOK(answer))
             {
                 data = Regex.Match(answer, @"<DATA>([^<]*)</DATA>", RegexOptions.IgnoreCase).Groups[1].Value;
                 return true;
             }
-            Match errorCode = Regex.Match(answer ?? "", @"<\s*ERROR\s+No\s*=\s*[""'](\d+)[""']", RegexOptions.IgnoreCase);
             error = new Error
             {
-                Code = errorCode.Success ? uint.Parse(errorCode.Groups[1].Value) : 0,
+                Code = (uint)FiscalCommon.GetErrCodeXml(answer),
                 Message = answer ?? "",
                 Module = "ККТ"
             };

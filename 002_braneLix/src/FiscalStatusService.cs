@@ -36,9 +36,10 @@ public class FiscalStatusService : IFiscalStatusGet, IFiscalStatusSet, ISolrerex
         => worker(fiscalMac) is { } w && w.status.isFlashingFW(w.serialPort.getPortName());
     public FiscalInfoFW getAvailableInfoFW(string fiscalMac, out string currfiscalFW)
     {
-        FiscalSnFW? snFW = status(fiscalMac)?.getFiscalSN();
+        FiscalThreadStatus? st = status(fiscalMac);
+        FiscalSnFW? snFW = st?.getFiscalSN();
         currfiscalFW = snFW?.fiscalFW!;
-        ImgInfoFW? available = status(fiscalMac)?.CurrBraneLixRestAnswer?.availableImgInfoFW;
+        ImgInfoFW? available = st?.CurrBraneLixRestAnswer?.availableImgInfoFW;
         return available == null ? null! : new FiscalInfoFW(fiscalMac, snFW?.fiscalSN!, available, httpClientCfg.postApiDownloadFW);
     }
     public string[] getConnectedFiscalSNs()
