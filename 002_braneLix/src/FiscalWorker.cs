@@ -76,15 +76,20 @@ public class FiscalWorker
                 }
                 status.updateTxt();
                 setFiscalInfo?.Invoke(status.FiscalMac, status.getTxtStatus() ?? "", cmdPacks);
-                bool busy = runCmdPack() | servePOS();
+                // While PIOT holds the register (e.g. between encrypt and decrypt) only PIOT is served.
+                bool held = piot != null && piot.Wait(serialPort);
+                bool busy = !held && (runCmdPack() | servePOS());
                 if (piot != null)
                 {
                     piot.Process();
                     answerPiot(piot);
                 }
-                exchangeFDO();
-                cloudJobs();
-                checkLink();
+                if (!held)
+                {
+                    exchangeFDO();
+                    cloudJobs();
+                    checkLink();
+                }
                 if (!busy)
                     Thread.Sleep(50);
             }
@@ -467,9 +472,6 @@ public class FiscalWorker
 
     byte[] exePOS(byte[] cmd)
     {
-        // A command waits while PIOT holds the register, e.g. between encrypt and decrypt.
-        while (piot != null && piot.Wait(serialPort) && !stopRequired.isStopRequired())
-            Thread.Sleep(20);
         if (!fiscalCmd.exeFiscalCmd(cmd, cmd.Length, out byte[] answer, serialPort, piot) || answer == null)
             answer = FiscalCmd.GenErrAnswer("Нет ответа ККТ.");
         piot?.CheckEvent(cmd, cmd.Length, answer);

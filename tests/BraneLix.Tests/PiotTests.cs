@@ -104,7 +104,8 @@ public class PiotTests
     [Fact]
     public void EncryptHoldsTheRegisterUntilDecrypt()
     {
-        WithWorker(CryptRegister(), (client, worker) =>
+        var port = CryptRegister();
+        WithWorker(port, (client, worker) =>
         {
             KktFrame encrypted = client.Ask(KktMessageKind.RequestEncrypt1C, "{\"data\":\"abc\",\"protocolType\":\"TRUSTED\"}");
             Assert.Equal(KktMessageKind.ResponseEncrypt1C, encrypted.Kind);
@@ -112,9 +113,22 @@ public class PiotTests
             Assert.True(worker.piotService.IsEncryptBlock());
             Assert.True(worker.piotService.Wait(worker.serialPort));
 
+            // A POS command sent during the hold waits, while the worker goes on with its rounds.
+            using var pos = new TcpClient("127.0.0.1", worker.status.SocketPort) { ReceiveTimeout = 5000 };
+            byte[] ver = FiscalWorker.Frame(FiscalCommon.GetEncodingWinRU().GetBytes("<GET VER='?'/>"));
+            pos.GetStream().Write(ver, 0, ver.Length);
+            int rounds = 0;
+            worker.setFiscalInfo = (mac, txt, queue) => rounds++;
+            Assert.True(Net.WaitFor(() => rounds >= 2));
+
             KktFrame decrypted = client.Ask(KktMessageKind.RequestDecrypt, "{\"data\":\"cba\",\"protocolType\":\"TRUSTED\"}");
             Assert.Equal("abc", JsonParser.Default.Parse<EncryptedData>(decrypted.PayloadJson).Data);
             Assert.False(worker.piotService.IsEncryptBlock());
+            Assert.Equal(0, pos.Available);
+            lock (port.Commands)
+                Assert.DoesNotContain("<DECRYPT TYPE='0'><DATA></DATA></DECRYPT>", port.Commands);
+            Assert.True(FiscalWorker.ReadFrame(pos.GetStream(), out byte[]? answer));
+            Assert.StartsWith("<OK VER=", FiscalCommon.GetEncodingWinRU().GetString(answer!));
         });
     }
 
