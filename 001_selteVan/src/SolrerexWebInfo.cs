@@ -319,9 +319,10 @@ public class FiscalDownloadStatuses {
         }
         else if (!imgDownloadStatus.addDownloadAnswer(downloadAnswer, fiscalStatus, out downloadComplete))
         {
-            // A rejected block leaves the download where it was, so the same offset is asked
-            // again.
-            LOG.WARN($"Download FW block refused.");
+            // Any rejected block throws away the whole download, and the image starts again from
+            // offset zero.
+            imgDownloadStatus.reset();
+            LOG.WARN($"Download FW aborted.");
             return false;
         }
         return true;

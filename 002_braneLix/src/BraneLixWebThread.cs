@@ -9,12 +9,9 @@ namespace braneLix;
 /// </summary>
 public class BraneLixWebThread(BraneLixRestClient restClient, FiscalStatusService statusService)
 {
-    /// <summary>Refused blocks in a row after which the download ends as failed.</summary>
-    const int MAX_REFUSED_BLOCKS = 3;
     readonly ConcurrentQueue<SolrerexWebInfo> webInfos = new();
     readonly StopRequired stopRequired = new();
     Thread? thread;
-    int refusedBlocks;
 
     public void postWebInfo(SolrerexWebInfo webInfo) => webInfos.Enqueue(webInfo);
 
@@ -52,8 +49,8 @@ public class BraneLixWebThread(BraneLixRestClient restClient, FiscalStatusServic
     }
 
     /// <summary>
-    /// One block of a requested image; a download the cloud cannot serve ends the upgrade as
-    /// failed with its message.
+    /// One block of a requested image; a refused block or a download the cloud cannot serve ends
+    /// the upgrade as failed with its message.
     /// </summary>
     public bool downloadBlock()
     {
@@ -70,19 +67,13 @@ public class BraneLixWebThread(BraneLixRestClient restClient, FiscalStatusServic
             ImgDownloadFW_Answer? answer = restClient.postDownloadFW(downloadReq, postApiDownloadFW);
             lock (downloads)
                 if (answer != null && downloads.addDownloadAnswer(answer, statusService, out _))
-                {
-                    refusedBlocks = 0;
                     return true;
-                }
             failure = $"Ошибка загрузки FW {downloadReq.fwVersion} с Web: блок отклонён.";
-            if (++refusedBlocks < MAX_REFUSED_BLOCKS)
-                return true;
         }
         catch (Exception e)
         {
             failure = $"Ошибка загрузки FW {downloadReq.fwVersion} с Web: {e.GetBaseException().Message}";
         }
-        refusedBlocks = 0;
         LOG.WARN(failure);
         statusService.endUpgradeFW(downloadReq.fiscalMAC, false, failure);
         lock (downloads)

@@ -247,11 +247,11 @@ public class FiscalWorker
         lock (downloads)
             imgFW = downloads.getImgFWtoFlash(status.FiscalMac);
         if (imgFW != null)
-            flashFW(imgFW);
+            flashFW(imgFW, downloads);
     }
 
     /// <summary>Flashes the image, reopens the port after the register's restart and ends the upgrade.</summary>
-    void flashFW(FlashImgFW imgFW)
+    void flashFW(FlashImgFW imgFW, FiscalDownloadStatuses downloads)
     {
         bool flashed = fiscalCmd.flashImgFW(serialPort, imgFW, status);
         serialPort.closeSerialPort();
@@ -260,6 +260,10 @@ public class FiscalWorker
             status.pushSolrerexLicense(new NewSolrerexLicense { solrerexSN = imgFW.fiscalSN, activeSolrerexLicense = imgFW.solrerexLicense_Setlic });
         statusService!.endUpgradeFW(status.FiscalMac, flashed && linked, flashed && linked
             ? $"установлена FW {imgFW.fwVersion}." : $"не удалось установить FW {imgFW.fwVersion}.");
+        // After a failed flash "Обновить" can start the same image again.
+        if (!(flashed && linked))
+            lock (downloads)
+                downloads.resetDownload(status.FiscalMac, statusService);
     }
     #endregion Cloud
 

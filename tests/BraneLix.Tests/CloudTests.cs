@@ -83,33 +83,37 @@ public class CloudTests
         }
     }
 
+    /// <summary>The cloud's blocks of image, 16 bytes each; the block at refusedOffset comes with a wrong CRC.</summary>
+    static FakeCloud ImageCloud(byte[] image, List<long> offsets, long refusedOffset = -1) => new((url, body) =>
+    {
+        var req = JsonSerializer.Deserialize<ImgDownloadFW_Req>(body)!;
+        offsets.Add(req.imgByteOffset);
+        int len = Math.Min(16, image.Length - (int)req.imgByteOffset);
+        uint blockCrc = new Crc32Calculator().CalcCrc(image, (int)req.imgByteOffset, len);
+        return new ImgDownloadFW_Answer(req) { imgBlockCRC32 = req.imgByteOffset == refusedOffset ? ~blockCrc : blockCrc, hexImgBlock = FiscalCommon.TxtHexFromBytes(image, (int)req.imgByteOffset, len) }.toJSON();
+    });
+
     [Fact]
-    public void DownloadAsksARefusedBlockAgainUntilTheImageIsWhole()
+    public void RefusedBlockFailsTheUpgradeAndItStartsAgainFromZero()
     {
         byte[] image = Enumerable.Range(0, 40).Select(i => (byte)i).ToArray();
-        uint crc = new Crc32Calculator().CalcCrc(image, 0, image.Length);
-        int badBlocks = 1;
         var offsets = new List<long>();
-        using var cloud = new FakeCloud((url, body) =>
-        {
-            var req = JsonSerializer.Deserialize<ImgDownloadFW_Req>(body)!;
-            offsets.Add(req.imgByteOffset);
-            int len = Math.Min(16, image.Length - (int)req.imgByteOffset);
-            uint blockCrc = new Crc32Calculator().CalcCrc(image, (int)req.imgByteOffset, len);
-            if (req.imgByteOffset == 16 && badBlocks-- > 0)
-                blockCrc ^= 1;
-            return new ImgDownloadFW_Answer(req) { imgBlockCRC32 = blockCrc, hexImgBlock = FiscalCommon.TxtHexFromBytes(image, (int)req.imgByteOffset, len) }.toJSON();
-        });
+        using var cloud = ImageCloud(image, offsets, 16);
         var port = new FakeFiscalPort();
         FiscalWorker worker = Worker(port, cloud.Cfg, out FiscalStatusService statusService);
         worker.status.setFiscalSN(port.Serial, "1.2.22");
-        Assert.True(statusService.startUpgradeFW(new FiscalInfoFW(port.Mac, port.Serial, new ImgInfoFW("1.2.23", image.Length, crc), "/fw")));
+        var fw = new FiscalInfoFW(port.Mac, port.Serial, new ImgInfoFW("1.2.23", image.Length, new Crc32Calculator().CalcCrc(image, 0, image.Length)), "/fw");
+        Assert.True(statusService.startUpgradeFW(fw));
         var webThread = new BraneLixWebThread(new BraneLixRestClient(cloud.Cfg), statusService);
         while (webThread.downloadBlock()) { }
-        Assert.Equal([0L, 16L, 16L, 32L], offsets);
-        FlashImgFW imgFW = statusService.downloadStatuses.getImgFWtoFlash(port.Mac);
-        Assert.Equal(image, imgFW.downloadedBytes);
-        Assert.Equal(StatusUpgradeFW.PROCESSING, statusService.getStatusUpgradeFW(port.Mac, out _));
+        Assert.Equal([0L, 16L], offsets);
+        Assert.Equal(StatusUpgradeFW.FAILED, statusService.getStatusUpgradeFW(port.Mac, out _));
+        Assert.Contains("блок отклонён", statusService.getTxtRecordsUpradeFW(port.Mac).Last().txt);
+
+        // "Обновить" for the same image starts again from offset 0.
+        Assert.True(statusService.startUpgradeFW(fw));
+        webThread.downloadBlock();
+        Assert.Equal([0L, 16L, 0L], offsets);
     }
 
     [Fact]
@@ -128,20 +132,39 @@ public class CloudTests
     }
 
     [Fact]
-    public void FlashFailsOnWrongCrcInMode4()
+    public void DownloadedImageFailsToFlashOnWrongCrcInMode4AndCanBeTriedAgain()
     {
         byte[] image = new byte[300];
-        var imgFW = new FlashImgFW("mac", "0001", "1.2.23", new Crc32Calculator().CalcCrc(image, 0, image.Length), image, null);
+        uint crc = new Crc32Calculator().CalcCrc(image, 0, image.Length);
+        using var cloud = ImageCloud(image, new List<long>());
         var port = new FakeFiscalPort();
         port.Answer = cmd => cmd.StartsWith("<FLASH MODE='4'")
-            ? $"<OK FLASH='0x01' LENGTH='300' MARK='DEADBEEF' CRC32='{imgFW.imgCRC32 ^ 1:X8}'/>" : "<OK/>";
-        port.openSerialPort("COM-flash", 115200, 500, new StopRequired());
-        StopRequired stop = new();
-        var status = new FiscalThreadStatus(ref stop, new SocketPort2Fiscal(32040, "mac"), new FiscalComFlashTime());
-        Assert.False(new FiscalCmd().flashImgFW(port, imgFW, status));
-        Assert.Equal(2, port.Commands.Count(c => c.StartsWith("<FLASH MODE='2'")));
-        Assert.DoesNotContain("<DEVICE JOB='6'/>", port.Commands);
-        Assert.True(port.isOpened());
+            ? $"<OK FLASH='0x01' LENGTH='300' MARK='DEADBEEF' CRC32='{crc ^ 1:X8}'/>" : port.Default(cmd);
+        FiscalWorker worker = Worker(port, cloud.Cfg, out FiscalStatusService statusService);
+        worker.status.setFiscalSN(port.Serial, "1.2.22");
+        var fw = new FiscalInfoFW(port.Mac, port.Serial, new ImgInfoFW("1.2.23", image.Length, crc), "/fw");
+        Assert.True(statusService.startUpgradeFW(fw));
+        var webThread = new BraneLixWebThread(new BraneLixRestClient(cloud.Cfg), statusService);
+        while (webThread.downloadBlock()) { }
+        worker.Start();
+        try
+        {
+            Assert.True(Net.WaitFor(() => statusService.getStatusUpgradeFW(port.Mac, out _) == StatusUpgradeFW.FAILED));
+            Assert.Single(statusService.getTxtRecordsUpradeFW(port.Mac), r => r.recType == TxtRecord.RecType.ERR);
+            lock (port.Commands)
+            {
+                Assert.Equal(2, port.Commands.Count(c => c.StartsWith("<FLASH MODE='2'")));
+                Assert.DoesNotContain("<DEVICE JOB='6'/>", port.Commands);
+            }
+            Assert.True(port.isOpened());
+            // "Обновить" for the same image is taken again.
+            Assert.True(Net.WaitFor(() => statusService.startUpgradeFW(fw)));
+        }
+        finally
+        {
+            worker.Stop();
+            worker.Join();
+        }
     }
 
     [Fact]
