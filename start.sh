@@ -39,7 +39,12 @@ CFG
 # The Windows path names that the program uses, as plain names in its working folder.
 cd "$RUN"
 ln -sfn "$DATA" 'c:\ProgramData\.solrerex.id.data\'
-ln -sf "$DATA/SolrerexDkkt.cfg" 'c:\ProgramData\.solrerex.id.data\SolrerexDkkt.cfg'
+# SolrerexDkkt.cfg only when SolrerexDkkt is installed: Mono takes a dangling link for a file.
+if [ -f "$DATA/SolrerexDkkt.cfg" ]; then
+    ln -sf "$DATA/SolrerexDkkt.cfg" 'c:\ProgramData\.solrerex.id.data\SolrerexDkkt.cfg'
+else
+    rm -f 'c:\ProgramData\.solrerex.id.data\SolrerexDkkt.cfg'
+fi
 
 if [ -z "${DISPLAY:-}" ]; then
     export DISPLAY=:99

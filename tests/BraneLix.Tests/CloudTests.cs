@@ -173,7 +173,8 @@ public class CloudTests
         var port = new FakeFiscalPort();
         FiscalWorker worker = Worker(port, new SolrerexHttpClientCfg(), out FiscalStatusService statusService);
         string? menuText = null;
-        worker.setFiscalInfo = (mac, txt, queue) => menuText = txt;
+        int rounds = 0;
+        worker.setFiscalInfo = (mac, txt, queue) => { menuText = txt; rounds++; };
         worker.Start();
         try
         {
@@ -183,7 +184,12 @@ public class CloudTests
 
             worker.status.setFiscalSN(port.Serial, "1.2.21");
             statusService.setBraneLixRest(port.Serial, port.Mac, new BraneLixRestAnswer { activeSolrerexLicense = "<SETLIC DATA='old'/>" });
-            Thread.Sleep(300);
+            int seen = rounds;
+            Assert.True(Net.WaitFor(() => rounds > seen + 1));
+            // A licence still waiting in the status would now be set.
+            worker.status.setFiscalSN(port.Serial, "1.2.22");
+            seen = rounds;
+            Assert.True(Net.WaitFor(() => rounds > seen + 1));
             lock (port.Commands)
                 Assert.DoesNotContain("<SETLIC DATA='old'/>", port.Commands);
         }

@@ -112,6 +112,8 @@ public class FdoTests
         using var ofd = new FakeOperator(FiscalCommon.Signature_OFD, [0x0B]);
         FakeFiscalPort register = RegisterWithNotice(ofd.Port, cmd => $"<OK LENGTH='{Notice.Length}'>A1A2</OK>");
         Exchange(register, () => false, 1500);
+        lock (register.Commands)
+            Assert.Contains(register.Commands, c => c.StartsWith("<DO OFD='READ'"));
         Assert.Empty(ofd.Received);
         Assert.Empty(Loads(register));
     }
