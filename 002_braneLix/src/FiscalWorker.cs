@@ -255,13 +255,13 @@ public class FiscalWorker
     {
         bool flashed = fiscalCmd.flashImgFW(serialPort, imgFW, status);
         serialPort.closeSerialPort();
-        bool linked = connect();
-        if (flashed && linked && !string.IsNullOrEmpty(imgFW.solrerexLicense_Setlic))
+        bool upgraded = connect() && flashed;
+        if (upgraded && !string.IsNullOrEmpty(imgFW.solrerexLicense_Setlic))
             status.pushSolrerexLicense(new NewSolrerexLicense { solrerexSN = imgFW.fiscalSN, activeSolrerexLicense = imgFW.solrerexLicense_Setlic });
-        statusService!.endUpgradeFW(status.FiscalMac, flashed && linked, flashed && linked
+        statusService!.endUpgradeFW(status.FiscalMac, upgraded, upgraded
             ? $"установлена FW {imgFW.fwVersion}." : $"не удалось установить FW {imgFW.fwVersion}.");
-        // After a failed flash "Обновить" can start the same image again.
-        if (!(flashed && linked))
+        // After a failed flash or relink "Обновить" can start the same image again.
+        if (!upgraded)
             lock (downloads)
                 downloads.resetDownload(status.FiscalMac, statusService);
     }
