@@ -60,8 +60,8 @@ public static class Program
             cfg = newCfg;
             LOG.minLogLevel = cfg.minLogLevel;
             workers = CreateWorkers(cfg, statusService);
-            StartWorkers(workers, tray, cfg, statusService);
             tray.updateTray(cfg.fiscals ?? [], new AtomicBool(true), cfg.httpClientCfg);
+            StartWorkers(workers, tray, cfg, statusService);
         }
         LOG.INFO("Exit.");
         StopWorkers(workers, statusService);
