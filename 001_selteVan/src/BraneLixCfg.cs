@@ -175,9 +175,9 @@ namespace selteVan
                 }
             }
             // With two registers, the COM port is added only when a port list is already in use,
-            // so an empty list keeps meaning every port.
+            // so an empty or null list keeps meaning every port.
             bool doUpdateCom = (1==fiscals.Length) 
-                || (1 < fiscals.Length && 0 < fiscalComPorts.names.Count);
+                || (1 < fiscals.Length && 0 < fiscalComPorts?.names?.Count);
             if(doUpdateCom)
             {
                 if(null!=fiscalComPorts) {
@@ -322,8 +322,9 @@ namespace selteVan
         /// WindowsIdentity is available only on Windows.
         /// </summary>
         public static string CurrentUserName() {
-            WindowsIdentity identity = WindowsIdentity.GetCurrent();
-            return identity.Name;
+            using (WindowsIdentity identity = WindowsIdentity.GetCurrent()) {
+                return identity.Name;
+            }
         }
         /// <summary>
         /// Opening an existing file for writing proves write access; any failure, including a

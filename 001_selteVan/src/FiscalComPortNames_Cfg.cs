@@ -17,7 +17,7 @@ namespace selteVan
         }
         public List<string> names { get; set;}
         public FiscalComPortNames(FiscalComPortNames rhs) {
-            this.names = new List<string>(rhs.names);
+            this.names = new List<string>(rhs?.names ?? new List<string>());
         }
 
         /// <summary>
@@ -31,15 +31,15 @@ namespace selteVan
         }
         /// <summary>
         /// Duplicates are refused by the case-insensitive match; the Count check is needed because
-        /// isListed accepts everything while the list is empty.
+        /// isListed accepts everything while the list is empty or null. A null list is created.
         /// </summary>
         public bool addComPort(string comName)
         {
             if(string.IsNullOrEmpty(comName) 
-                || (0!=names.Count && isListed(comName))) {
+                || (0 < names?.Count && isListed(comName))) {
                 return false;
             }
-            this.names.Add(comName);
+            (this.names ??= new List<string>()).Add(comName);
             return true;
         }
   		public override string ToString ()	{
@@ -60,7 +60,7 @@ namespace selteVan
             {
                 return (Convert.ToInt32(left != null) - Convert.ToInt32(right != null));
             }
-            if(!left.names.SequenceEqual(right.names)) {
+            if(!(left.names ?? new List<string>()).SequenceEqual(right.names ?? new List<string>())) {
                 return 1;
             }
             return 0;

@@ -282,9 +282,11 @@ public static System.Text.Encoding	GetDeviceEncoding()
 		// Equal MACs need no move and count as success.
 		if( String.Compare( prevMAC, newMAC)==0)
 			return true;
+		// An absent prevMAC leaves the dictionary unchanged and gives false.
+		if( !dictFiscals.Contains( prevMAC))
+			return false;
 		try{
-			// The indexer throws if prevMAC is absent, so the dictionary is left unchanged and
-			// false is returned; the new key is set before the old one is removed.
+			// The new key is set before the old one is removed.
 			var newDevice= dictFiscals[ prevMAC];
 			dictFiscals[ newMAC]= newDevice;
 			dictFiscals.Remove( prevMAC);
@@ -331,7 +333,7 @@ public static System.Text.Encoding	GetDeviceEncoding()
 					request.Content= new StringContent("", Encoding.UTF8, "application/json");
     				// Blocks the caller until the request completes; only status 200 counts as
     				// reachable, and any exception gives false.
-    				var response = client.SendAsync( request).Result;
+    				using var response = client.SendAsync( request).Result;
 					return response.StatusCode == System.Net.HttpStatusCode.OK;
         			}
     		}

@@ -42,6 +42,16 @@ public class CommonTests
     }
 
     [Fact]
+    public void ReplaceFiscalMacMovesOnlyAPresentEntry()
+    {
+        var mac2Item = new Dictionary<string, string> { ["30-00-08-AA-00-01"] = "item" };
+        Assert.False(FiscalCommon.ReplaceFiscalMAC("30-00-08-AA-00-09", "30-00-08-AA-00-02", mac2Item));
+        Assert.Equal(["30-00-08-AA-00-01"], mac2Item.Keys);
+        Assert.True(FiscalCommon.ReplaceFiscalMAC("30-00-08-AA-00-01", "30-00-08-AA-00-02", mac2Item));
+        Assert.Equal(KeyValuePair.Create("30-00-08-AA-00-02", "item"), Assert.Single(mac2Item));
+    }
+
+    [Fact]
     public void Crc32OfKnownBlock()
     {
         byte[] data = Encoding.ASCII.GetBytes("xx123456789yy");
