@@ -506,7 +506,8 @@ namespace braneLix
             string trayTitle = GetTrayTitle(cfgInit.isTrue());
             solrerexTrayMenu.reloadFiscalItem(fiscals, httpClientCfg_);
 
-            if (null != notificationIcon.ContextMenuStrip)
+            // A menu that was never shown has no handle to invoke on and no items to clear.
+            if (null != notificationIcon.ContextMenuStrip && notificationIcon.ContextMenuStrip.IsHandleCreated)
             {
                 // Invoke marshals to the tray thread, because the menu is owned there; clearing
                 // the items makes the next right click rebuild the menu.
@@ -564,7 +565,10 @@ namespace braneLix
                     mfitem.setFiscalTxtCmdPack(fiscalInfo, fiscalCmdPack_);
                 }
             }
-            catch { }
+            catch (System.Exception overEx)
+            {
+                LOG.ERR("setFiscalInfo: '" + overEx.Message + "'");
+            }
         }
 
         private void TrayMouseClick(object? sender, EventArgs eventArgs)
@@ -643,10 +647,9 @@ namespace braneLix
         {
             try
             {
-                // All icons up to the buffer size are extracted but only the first is used; only
-                // that handle is destroyed.
+                // Only the first icon is extracted, and its handle is destroyed below.
                 IntPtr[] iconsPtr = new IntPtr[1102];
-                if (1 > Program.ExtractIconEx(fpathExe, 0, null, iconsPtr, 1102))
+                if (1 > Program.ExtractIconEx(fpathExe, 0, null, iconsPtr, 1))
                 {
                     return null;
                 }

@@ -25,8 +25,17 @@ namespace braneLix
     public static byte[] SendPacket( byte[] packetToSend, Socket socket, HostPort hostPort, byte[] expectedSignature )
     {
       selteVan.LOG.DEBUG($"SendPacket={packetToSend.Length} to '{hostPort.host}:{hostPort.port}'");
-      socket.Connect(hostPort.host, hostPort.port);
-      socket.Send(packetToSend);
+      try
+      {
+        socket.Connect(hostPort.host, hostPort.port);
+        socket.Send(packetToSend);
+      }
+      catch
+      {
+        // A failed connect or send still closes the socket; the caller gets the exception.
+        socket.Close();
+        throw;
+      }
       byte[] resultPacket = null;
       try
       {
@@ -34,13 +43,13 @@ namespace braneLix
         // and yields null.
         socket.ReceiveTimeout = 10000;
         byte[] bSignature = new byte[4];
-        if (socket.Receive(bSignature) == 0)
+        if (!ReceiveAll(socket, bSignature, 0, bSignature.Length))
         {
           selteVan.LOG.WARN( "Cannot read signature");
           throw new ExceptionFiscalErr("Cannot read signature");
         }
         byte[] bHeader = new byte[26];
-        if (socket.Receive(bHeader) == 0)
+        if (!ReceiveAll(socket, bHeader, 0, bHeader.Length))
         {
           selteVan.LOG.WARN( "Cannot read header");
           throw new ExceptionFiscalErr("Cannot read header");
@@ -54,7 +63,7 @@ namespace braneLix
 
         // The body is read into the tail of the buffer first; the leading 30 bytes are filled only
         // after the signature check passes.
-        if (socket.Receive(resultPacket, resultPacket.Length - iSummLenAnswerBody, iSummLenAnswerBody, SocketFlags.None) == 0)
+        if (!ReceiveAll(socket, resultPacket, resultPacket.Length - iSummLenAnswerBody, iSummLenAnswerBody))
         {
           selteVan.LOG.WARN( "Cannot read answer");
           throw new ExceptionFiscalErr("Cannot read answer");
@@ -83,6 +92,18 @@ namespace braneLix
       }
 
       return resultPacket;
+    }
+
+    /// <summary>
+    /// Reads size bytes over as many Receive calls as the reply's segments take; false when the
+    /// peer closes first, or for a size of 0.
+    /// </summary>
+    static bool ReceiveAll( Socket socket, byte[] buffer, int offset, int size )
+    {
+      int read = 0;
+      for (int n = 1; read < size && 0 < n; read += n)
+        n = socket.Receive(buffer, offset + read, size - read, SocketFlags.None);
+      return 0 < size && read == size;
     }
   }
 }

@@ -111,11 +111,12 @@ namespace braneLix
               try
               {
                 socketFDO.Shutdown(SocketShutdown.Both);
-                socketFDO.Close();
               }
               catch (Exception ex)
               {
               }
+              // Shutdown throws on a socket that never connected, so Close comes after it.
+              socketFDO.Close();
               // Fdo.SendPacket closes the socket it is given, so each notice needs a new one.
               socketFDO = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 
@@ -136,11 +137,11 @@ namespace braneLix
       try
       {
         socketFDO.Shutdown(SocketShutdown.Both);
-        socketFDO.Close();
       }
       catch (Exception ex)
       {
       }
+      socketFDO.Close();
       return countProcessedNotices;
     }
   }

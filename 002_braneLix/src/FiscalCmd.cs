@@ -1008,8 +1008,8 @@ namespace braneLix
                 // CANCEL in finally.
                 isOpenFormat = true;
 
-                // txt goes into the XML unescaped, so markup in it becomes part of the command.
-                fiscalCmd = "<ADD FORM='044001'><TEXT>" + txt + "</TEXT>";
+                // txt is escaped for XML, so markup in it is printed as text.
+                fiscalCmd = "<ADD FORM='044001'><TEXT>" + System.Security.SecurityElement.Escape(txt) + "</TEXT></ADD>";
                 if (!exeFiscalCmd(fiscalCmd, out ansver, fiscalSerialPort, 5000) || !FiscalCmd.IsXmlOK(ansver))
                 {
                     LOG.WARN("Failed " + fiscalCmd + "\n\t" + ansver);

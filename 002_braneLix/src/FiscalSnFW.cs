@@ -329,7 +329,7 @@ public class FiscalThreadStatus
             var currBraneLixRestAnswer = CurrBraneLixRestAnswer;
             if (BlockedSocket)
             {
-                newStatusTxt = $"{portFiscal.SocketPort}: заблокирован порт";
+                newStatusTxt = $"{SocketPort}: заблокирован порт";
             }
             else if (isFZSN)
             {
@@ -355,13 +355,15 @@ public class FiscalThreadStatus
 
                 newStatusTxt = !string.IsNullOrEmpty(txt) ? 
                     $"{txt}: SN:{fiscalSnFW.fiscalSN}" : 
-                    $"{portFiscal.SocketPort} SN:{fiscalSnFW.fiscalSN} {stickSign}{fiscalSnFW.fiscalFW}";
+                    $"{SocketPort} SN:{fiscalSnFW.fiscalSN} {stickSign}{fiscalSnFW.fiscalFW}";
             }
 
             Interlocked.Exchange(ref statusTxt, newStatusTxt);
         }
         catch 
         {
+            // The text is rebuilt again on the next call.
+            setModified();
         }
     }
 

@@ -156,7 +156,7 @@ namespace braneLix
 
                     socket.SetSocketOption(
                         SocketOptionLevel.Tcp,
-                        SocketOptionName.Debug,
+                        SocketOptionName.NoDelay,
                         true);
 
                     socket.ReceiveBufferSize = READ_BUFFER_SIZE;

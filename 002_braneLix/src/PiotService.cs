@@ -789,9 +789,9 @@ namespace braneLix
                 else
                 {
                     SetDoEventPermission();
-                    // The refusal reason from the client is put into the answer attribute as it
-                    // is.
-                    failAnswer = "<ERROR No='620' DESC='" + imcPermission.Reason + "'/>";
+                    // The refusal reason from the client is put into the answer attribute,
+                    // escaped for XML.
+                    failAnswer = "<ERROR No='620' DESC='" + System.Security.SecurityElement.Escape(imcPermission.Reason) + "'/>";
                     LOG.DEBUG("OUT: " + failAnswer);
                     cmdAnswer = win.GetBytes(failAnswer);
                     return true;
@@ -828,10 +828,8 @@ namespace braneLix
                         return;
                     }
                     ki = ConvertGSToJsonSafe(ConvertHexToBytes(matchKM.Groups[1].Value));
-                    // The first two arguments are fixed at 0 and 256, so imcModeProcessing and
-                    // imcType are not taken from the command. The UNIT value parsed above only has
-                    // to be numeric for the event to go ahead.
-                    imcParams = new ImcParams(0, 256, itemEstimatedStatus, ki);
+                    // imcModeProcessing is fixed at 0; imcType is the command's UNIT.
+                    imcParams = new ImcParams(0, imcType, itemEstimatedStatus, ki);
                 }
                 else
                 {

@@ -30,6 +30,8 @@ public class FiscalSerialPortImpl : IFiscalSerialPort
     }
     bool IFiscalSerialPort.openSerialPort(string serialPortName, int baudRate, int newWriteTimeout, StopRequired stopRequired_)
     {
+        // A port still open from an earlier call is closed first, so its handle is released.
+        close();
         // The read timeout is the fixed 200 ms slice that ExeFiscalCmd counts down against its own
         // timeout.
         SerialPortImp port = new SerialPortImp(serialPortName, baudRate) { WriteTimeout = newWriteTimeout, ReadTimeout = CMD_READ_TIMEOUT };
@@ -98,10 +100,10 @@ public class FiscalSerialPortImpl : IFiscalSerialPort
             }
         cmdBytes[inxCmd] = ETX_3;
         inxCmd++;
-        // The length field is little-endian and holds cmdByteLen, the payload size before ETB
+        // The length field is little-endian and holds skipByteCount, the payload size after ETB
         // bytes are dropped; for 300 bytes it is 44 then 1.
-        cmdBytes[1] = Convert.ToByte(cmdByteLen % 256);
-        cmdBytes[2] = Convert.ToByte(cmdByteLen / 256);
+        cmdBytes[1] = Convert.ToByte(skipByteCount % 256);
+        cmdBytes[2] = Convert.ToByte(skipByteCount / 256);
         // The LRC is the XOR of every byte from STX through ETX.
         cmdBytes[inxCmd] = Calc_LRC(cmdBytes, 0, inxCmd);
         inxCmd++;

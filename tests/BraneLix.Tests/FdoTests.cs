@@ -9,7 +9,10 @@ namespace BraneLix.Tests;
 
 public class FdoTests
 {
-    /// <summary>An operator on loopback: answers every packet with signature, header and body.</summary>
+    /// <summary>
+    /// An operator on loopback: answers every packet with signature, header and body, the last
+    /// body byte in a segment of its own.
+    /// </summary>
     sealed class FakeOperator : IDisposable
     {
         readonly TcpListener listener = new(IPAddress.Loopback, 0);
@@ -33,7 +36,9 @@ public class FdoTests
                         byte[] header = new byte[26];
                         header[20] = (byte)body.Length;
                         byte[] answer = [.. signature, .. header, .. body];
-                        stream.Write(answer, 0, answer.Length);
+                        stream.Write(answer, 0, answer.Length - 1);
+                        Thread.Sleep(100);
+                        stream.Write(answer, answer.Length - 1, 1);
                     }
                 }
                 catch (Exception) { }
@@ -116,5 +121,16 @@ public class FdoTests
             Assert.Contains(register.Commands, c => c.StartsWith("<DO OFD='READ'"));
         Assert.Empty(ofd.Received);
         Assert.Empty(Loads(register));
+    }
+
+    [Fact]
+    public void IdlePassesLeaveNoSocketOpen()
+    {
+        var stop = new StopRequired();
+        var ofdThread = new FdoBasicThread<ConcurentNotifyFDO>(ref stop, [new ConcurentNotifyFDO()], "OFD", FiscalCommon.Signature_OFD);
+        int before = Directory.GetFileSystemEntries("/proc/self/fd").Length;
+        for (int i = 0; i < 200; i++)
+            Assert.Equal(0, ofdThread.processNoticeFDO());
+        Assert.InRange(Directory.GetFileSystemEntries("/proc/self/fd").Length - before, int.MinValue, 100);
     }
 }

@@ -98,6 +98,14 @@ public class PiotTests
             Assert.True(worker.piotService.IsMarkBlock(cmd, cmd.Length, out byte[]? blocked));
             Assert.Equal("<ERROR No='620' DESC='нет'/>", FiscalCommon.GetEncodingWinRU().GetString(blocked!));
             Assert.Equal(5u, worker.piotService.GetOISMTimeout());
+
+            // A DO MARK GET gives the local check event, with the command's UNIT as imcType.
+            client.Ask(KktMessageKind.RequestSubscribeToImcLocal);
+            worker.piotService.EventMarkGet(FiscalCommon.GetEncodingWinRU().GetBytes("<DO MARK='GET' ST='2' UNIT='5'><KM>30</KM></DO>"),
+                FiscalCommon.GetEncodingWinRU().GetBytes("<OK T2004='3' RES='0'/>"));
+            client.Ask(KktMessageKind.RequestSubscribeToImcOnline);
+            KktFrame local = Assert.Single(client.Events, e => e.Kind == KktMessageKind.EventImcLocal);
+            Assert.Contains("\"imcType\":5,", JsonParser.Default.Parse<ImcData>(local.PayloadJson).JsonData);
         });
     }
 

@@ -1,7 +1,9 @@
 using System.Collections.Concurrent;
 using System.Net.Sockets;
 using System.Text;
+using System.Xml;
 using braneLix;
+using braneLix.Tray;
 using selteVan;
 using Xunit;
 
@@ -101,6 +103,22 @@ public class WorkerTests
     }
 
     [Fact]
+    public void PrintedTextIsEscapedInAClosedAddElement()
+    {
+        const string txt = "450 <ERROR> & 'DESC'";
+        var port = new FakeFiscalPort();
+        port.openSerialPort(port.PortNames[0], 115200, 500, new StopRequired());
+        Assert.True(new FiscalCmd().exeCmdPrintTxtBold(txt, port));
+        Assert.DoesNotContain("<DO CHECK='CANCEL'/>", port.Commands);
+        foreach (string add in new[] { Assert.Single(port.Commands, c => c.StartsWith("<ADD")), FormTxtLine.NewErrLine(txt).getSolrerexTxt() })
+        {
+            var xml = new XmlDocument();
+            xml.LoadXml(add);
+            Assert.Equal(txt, xml.DocumentElement!["TEXT"]!.InnerText);
+        }
+    }
+
+    [Fact]
     public void FindFiscalSkipsWrongMacAndSilentPorts()
     {
         var port = new FakeFiscalPort { PortNames = ["COM-silent", "COM-other", "COM-wanted"] };
@@ -140,6 +158,10 @@ public class WorkerTests
         line.Answer = [FiscalSerialPortImpl.NAK_15, .. answer];
         Assert.True(FiscalSerialPortImpl.ExeFiscalCmd("<GET VER='?'/>", out string txt, 1000, line, new StopRequired()));
         Assert.Equal("<OK/>", txt);
+        Assert.Equal(Frame("<GET VER='?'/>"), line.Written);
+        // An ETB byte is left out of the frame and out of its length.
+        byte[] withEtb = [.. Encoding.ASCII.GetBytes("<GET VER='?'/>"), FiscalSerialPortImpl.ETB_17];
+        Assert.True(FiscalSerialPortImpl.ExeFiscalCmd(withEtb, withEtb.Length, out byte[] _, 1000, line, new StopRequired()));
         Assert.Equal(Frame("<GET VER='?'/>"), line.Written);
         answer[answer.Length - 1] ^= 1;
         line.Answer = answer;

@@ -115,16 +115,17 @@ namespace braneLix.Tray
                     return false;
                 }
 
-                // This is treated as the highest finished command index. While the current index
-                // is above it, the loop sleeps 100 ms and polls again, with no overall timeout, so
-                // only cancellation can end a pack that never completes.
+                // This is the count of finished commands, the index of the one being run. While
+                // the current index has not been finished, the loop sleeps 100 ms and polls again,
+                // with no overall timeout, so only cancellation can end a pack that never
+                // completes.
                 int readyExeCmdCount = cmdPack.getLastExeCmdInx();
                 if (i >= readyExeCmdCount)
                 {
                     System.Threading.Thread.Sleep(100);
                     continue;
                 }
-                while (i < totalCmdCount && i <= readyExeCmdCount)
+                while (i < totalCmdCount && i < readyExeCmdCount)
                 {
                     // The percentage is taken before the increment, so with 11 commands the first
                     // is reported as 0 and the last as round(10 * 100 / 11) = 91. The bar reaches

@@ -89,8 +89,8 @@ namespace braneLix.Tray
             }
 
             // The FORM code puts the bold digit second and the alignment digit last; for example,
-            // bold centred text gives FORM='020001'.
-            return $"<ADD FORM='0{bold}000{align}'><TEXT>{txt}</TEXT></ADD>";
+            // bold centred text gives FORM='020001'. The text is escaped for XML.
+            return $"<ADD FORM='0{bold}000{align}'><TEXT>{System.Security.SecurityElement.Escape(txt)}</TEXT></ADD>";
         }
 
         public override string ToString()

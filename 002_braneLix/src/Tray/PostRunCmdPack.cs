@@ -970,7 +970,7 @@ namespace braneLix.Tray
                     string? str2 = string.IsNullOrEmpty(addText) ? "Нет данных" : $"{errCode} {addText}";
 
                     return new FormTxtLine[] {
-                        new FormTxtLine("ФН:"),
+                        new FormTxtLine("Количество уведомлений ОИСМ в очереди:"),
                         new FormTxtLine(str2, HorizontalAlignment.Center, Color.Red, true)
                     };
                 }

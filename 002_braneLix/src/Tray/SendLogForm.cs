@@ -187,10 +187,10 @@ namespace braneLix.Tray
         {
             httpClientCfg = cfg;
 
-            // Null and empty entries are dropped before Trim. Distinct runs after Trim, so " 123"
-            // and "123" become one entry.
+            // Null, empty and blank entries are dropped before Trim. Distinct runs after Trim, so
+            // " 123" and "123" become one entry.
             string[] kssnList = (fiscalSNs ?? Array.Empty<string>())
-                .Where(s => !string.IsNullOrEmpty(s))
+                .Where(s => !string.IsNullOrWhiteSpace(s))
                 .Select(s => s.Trim())
                 .Distinct()
                 .ToArray();
