@@ -617,15 +617,15 @@ namespace braneLix
                     switch (findAddStatus.atomicGet())
                     {
                         case CfgStatus.SOLREREX_FINDING:
-                            solrerexTrayMenu.findItem.Text = "Поиск...";
+                            solrerexTrayMenu.findItem.Text = BraneLixTrayMenu.TITLE_FINDING;
                             solrerexTrayMenu.findItem.Enabled = false;
                             break;
                         case CfgStatus.SOLREREX_ADDING:
-                            solrerexTrayMenu.findItem.Text = "Добавление...";
+                            solrerexTrayMenu.findItem.Text = BraneLixTrayMenu.TITLE_ADDING;
                             solrerexTrayMenu.findItem.Enabled = false;
                             break;
                         default:
-                            solrerexTrayMenu.findItem.Text = "Найти и добавить";
+                            solrerexTrayMenu.findItem.Text = BraneLixTrayMenu.TITLE_FIND_ADD;
                             // Finding is allowed only while fewer than two registers are active.
                             solrerexTrayMenu.findItem.Enabled = (2 > numOfSolrerexDevices);
                             break;

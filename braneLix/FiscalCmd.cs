@@ -313,13 +313,13 @@ namespace braneLix
             try
             {
                 string ansver = null;
-                if (!fiscalSerialPort.exeCmd(cmdOKP, out ansver, 5000) || !IsXmlOK(ansver))
+                if (!fiscalSerialPort.exeCmd(cmdOKP, out ansver, OKP_TIMEOUT) || !IsXmlOK(ansver))
                 {
                     // Error 450 is treated as an unsupported query and is not logged.
                     int errCode = FiscalCommon.GetErrCodeXml(ansver);
 
                     // Неправильный запрос
-                    if (450 == errCode) return false;
+                    if (FiscalCommon.ERR_CODE_NONE_MARK_450 == errCode) return false;
 
                     LOG.WARN($"OKP answer from {fiscalSerialPort.getPortName()} FN '{ansver}'.");
                     return false;
@@ -400,7 +400,7 @@ namespace braneLix
 
 			string cmdTxt = $"<DO OKP='LOAD' LENGTH='{okpAnswer.Length}'>{sOKP}</DO>";
 			string ansver;
-			bool exeTrue = fiscalSerialPort.exeCmd(cmdTxt, out ansver, 5000) && FiscalCmd.IsXmlOK(ansver);
+			bool exeTrue = fiscalSerialPort.exeCmd(cmdTxt, out ansver, OKP_TIMEOUT) && FiscalCmd.IsXmlOK(ansver);
             if (!exeTrue)
             {
                 LOG.WARN($"OKP answer from FN '{ansver}'.");
@@ -419,7 +419,7 @@ namespace braneLix
 
 			string cmdTxt  = string.Format(FISCAL_CMD_OISM_LOAD_FRMT, oismAnswer.Length, sOISM);
 			string ansver;
-			bool exeTrue = fiscalSerialPort.exeCmd(cmdTxt, out ansver, 5000) && FiscalCmd.IsXmlOK(ansver);
+			bool exeTrue = fiscalSerialPort.exeCmd(cmdTxt, out ansver, OISM_TIMEOUT) && FiscalCmd.IsXmlOK(ansver);
             if (!exeTrue)
             {
                 LOG.WARN($"OISM answer from FN '{ansver}'.");
@@ -438,7 +438,7 @@ namespace braneLix
 
 			string cmdTxt  = string.Format(FISCAL_CMD_OFD_LOAD_FRMT, ofdAnswer.Length, sOFD);
 			string ansver;
-			bool exeTrue = fiscalSerialPort.exeCmd(cmdTxt, out ansver, 5000) && FiscalCmd.IsXmlOK(ansver);
+			bool exeTrue = fiscalSerialPort.exeCmd(cmdTxt, out ansver, OFD_TIMEOUT) && FiscalCmd.IsXmlOK(ansver);
             if (!exeTrue)
             {
                 LOG.WARN($"OFD answer from FN '{ansver}'.");
@@ -481,7 +481,7 @@ namespace braneLix
                 int okpLen = 0;
                 // Only TimeoutException is caught. Other failures, including a missing answer,
                 // propagate to the caller.
-                fiscalSerialPort.exeCmd("<DO OKP='READ'/>", out txtAnswer, 5000);
+                fiscalSerialPort.exeCmd("<DO OKP='READ'/>", out txtAnswer, OKP_TIMEOUT);
                 xmlDoc.LoadXml(txtAnswer);
 
                 XmlElement xmlElem = xmlDoc.DocumentElement;
@@ -557,7 +557,7 @@ namespace braneLix
 					int errCode = FiscalCommon.GetErrCodeXml(txtAnswer);
 
 					// Неправильный запрос
-					if (450 == errCode) return null;
+					if (FiscalCommon.ERR_CODE_NONE_MARK_450 == errCode) return null;
 
 					LOG.ERR($"FN Error '{txtAnswer}'");
 					throw new ExceptionFiscalErr($"FN Error '{txtAnswer}'");
@@ -593,7 +593,7 @@ namespace braneLix
 
 				// From here on, oismCount holds the byte length from BEGIN, not the notice count.
 				// The length is capped at 1048576 bytes (1 MiB).
-				fiscalSerialPort.exeCmd(FISCAL_CMD_OISM_BEGIN, out txtAnswer, 5000);
+				fiscalSerialPort.exeCmd(FISCAL_CMD_OISM_BEGIN, out txtAnswer, OISM_TIMEOUT);
 
 				xmlDoc.LoadXml(txtAnswer);
 				{
@@ -626,7 +626,7 @@ namespace braneLix
 					// read returning 200.
 					int rdLen = 500;
 					string rdCmd = string.Format(FISCAL_CMD_OISM_READ_FRMT, rdLen, readOffset);
-					fiscalSerialPort.exeCmd(rdCmd, out txtAnswer, 5000);
+					fiscalSerialPort.exeCmd(rdCmd, out txtAnswer, OISM_TIMEOUT);
 
 					xmlDoc.LoadXml(txtAnswer);
 
@@ -668,7 +668,7 @@ namespace braneLix
 
 				// END is still sent after a chunk error breaks the loop, but not after an
 				// exception.
-				fiscalSerialPort.exeCmd(FISCAL_CMD_OISM_END, out txtAnswer, 5000);
+				fiscalSerialPort.exeCmd(FISCAL_CMD_OISM_END, out txtAnswer, OISM_TIMEOUT);
 				LOG.DEBUG($"OISM Cmd END '{txtAnswer}'");
 			}
 			catch (TimeoutException)
@@ -856,7 +856,7 @@ namespace braneLix
 
                 LOG.DEBUG($"OFD Count={ofdCount} ready.");
 
-                fiscalSerialPort.exeCmd(FISCAL_CMD_OFD_BEGIN, out txtAnswer, 5000);
+                fiscalSerialPort.exeCmd(FISCAL_CMD_OFD_BEGIN, out txtAnswer, OFD_TIMEOUT);
 
                 // The BEGIN LENGTH replaces the notice count with the byte length. For example,
                 // COUNT='2' may be followed by LENGTH='730'.
@@ -890,7 +890,7 @@ namespace braneLix
                     // ends the loop.
                     int rdLen = 500;
                     string rdCmd = string.Format(FISCAL_CMD_OFD_READ_FRMT, rdLen, readOffset);
-                    fiscalSerialPort.exeCmd(rdCmd, out txtAnswer, 5000);
+                    fiscalSerialPort.exeCmd(rdCmd, out txtAnswer, OFD_TIMEOUT);
 
 					xmlDoc.LoadXml(txtAnswer);
 
@@ -927,7 +927,7 @@ namespace braneLix
                 }
 
                 // END is sent once the loop ends, including after a chunk mismatch.
-                fiscalSerialPort.exeCmd(FISCAL_CMD_OFD_END, out txtAnswer, 5000);
+                fiscalSerialPort.exeCmd(FISCAL_CMD_OFD_END, out txtAnswer, OFD_TIMEOUT);
                 LOG.DEBUG($"OFD Cmd END '{txtAnswer}'");
             }
             catch (TimeoutException)
@@ -999,7 +999,7 @@ namespace braneLix
                 if (!exeFiscalCmd(fiscalCmd = "<DO CHECK='TXT'/>", out ansver, fiscalSerialPort, 5000) || !FiscalCmd.IsXmlOK(ansver))
                 {
                     LOG.WARN("Failed " + fiscalCmd + "\n\t" + ansver);
-                    if (22 == FiscalCommon.GetErrCodeXml(ansver))
+                    if (FiscalCommon.ERR_CODE_OPENED_DOC_22 == FiscalCommon.GetErrCodeXml(ansver))
                         isOpenFormat = true; //Если формат открыт (успешный закрыли), то тоже закрыть на всякий случай
                     return false;
                 }
@@ -1237,7 +1237,7 @@ namespace braneLix
 
 				// This is a fixed 30 s wait, reported to the status every second. The device is
 				// not polled during it.
-				int restSec = 30;
+				int restSec = FiscalThreadStatus.MAX_FLASH_SECONDS_30;
                 while (0 < restSec)
                 {
                     LOG.INFO($"FLASHING FW Wait {restSec} seconds. SN{newImgFw.fiscalSN}");

@@ -588,7 +588,7 @@ namespace braneLix.Tray
                         // receipt 10:00 give a drift of 5 minutes, which is beyond 4, so the line
                         // is red.
                         double diff = tmAct.Subtract((DateTime)answerTime).TotalMinutes;
-                        warningFiscalTime = -4 > diff || diff > 4;
+                        warningFiscalTime = -FiscalCmd.KKT_TIME_DIFF_MIN_ACCEPT > diff || diff > FiscalCmd.KKT_TIME_DIFF_MIN_ACCEPT;
                     }
                     catch (Exception e)
                     {
