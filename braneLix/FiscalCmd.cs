@@ -58,7 +58,7 @@ namespace braneLix
 
         public const string ANSWER_ERR_FRMT                  = "<ERROR>{0}</ERROR>";
 
-        public const string FISCL_FLASH_CHECK = "DEADBEEF";
+        public const string FISCAL_FLASH_CHECK = "DEADBEEF";
 
 		public static bool SynchCurrTime(IFiscalSerialPort fiscalSerialPort)
 		{
@@ -235,8 +235,8 @@ namespace braneLix
 						newInfo.countQueuedDocs = int.Parse(xmlOfdCounter.Attributes["COUNT"].InnerText);
 						if (0 < newInfo.countQueuedDocs)
 						{
-							var xmlDate = (string)xmlOfdCounter.Attributes["DATE"].InnerText;
-							var xmlTime = (string)xmlOfdCounter.Attributes["TIME"].InnerText;
+							var xmlDate = xmlOfdCounter.Attributes["DATE"].InnerText;
+							var xmlTime = xmlOfdCounter.Attributes["TIME"].InnerText;
 							newInfo.firstQueuedDate = DateTime.ParseExact(xmlDate + " " + xmlTime, "yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture);
 						}
 					}
@@ -452,8 +452,7 @@ namespace braneLix
         {
             if (fiscalSerialPort == null) return null;
 
-            // The host is fetched once and then reused until resetObj or reloadFiscalStatus
-            // replaces it.
+            // The host is fetched once and then reused until reloadFiscalStatus replaces it.
             if (hostPortOKP.isEmpty() && !ExeCmdGetOKP(fiscalSerialPort, hostPortOKP))
             {
                 LOG.WARN($"Failed get OKP host port {fiscalSerialPort.getPortName()}");
@@ -653,9 +652,9 @@ namespace braneLix
 						}
 
 						int index = 0;
-						for (int len = 0; xmlDoc != null && xmlDoc.InnerText != null && len < xmlDoc.InnerText.Length; len += 2)
+						for (int pos = 0; xmlDoc != null && xmlDoc.InnerText != null && pos < xmlDoc.InnerText.Length; pos += 2)
 						{
-							char[] nTxt = new char[2] { xmlDoc.InnerText[len], xmlDoc.InnerText[len + 1] };
+							char[] nTxt = new char[2] { xmlDoc.InnerText[pos], xmlDoc.InnerText[pos + 1] };
 							// If a chunk overruns the array, the IndexOutOfRangeException is not
 							// caught here and reaches the caller.
 							oismNotice[readOffset + index] = byte.Parse(new string(nTxt), NumberStyles.HexNumber, CultureInfo.InvariantCulture);
@@ -819,7 +818,7 @@ namespace braneLix
             try
             {
                 // Any answer that is not OK throws ExceptionFiscalErr to the caller. Only timeouts
-                // and XML errors are absorbed, and those return null.
+                // and XML errors are absorbed: null before the size is known, else what was read.
                 fiscalSerialPort.exeCmd(FISCAL_CMD_OFD_INFO, out txtAnswer, GENERAL_CMD_TIMEOUT);
 
                 if (!IsXmlOK(txtAnswer))
@@ -914,9 +913,9 @@ namespace braneLix
 						}
 
 						int index = 0;
-						for (int len = 0; xmlDoc != null && xmlDoc.InnerText != null && len < xmlDoc.InnerText.Length; len += 2)
+						for (int pos = 0; xmlDoc != null && xmlDoc.InnerText != null && pos < xmlDoc.InnerText.Length; pos += 2)
 						{
-							char[] nTxt = new char[2] { xmlDoc.InnerText[len], xmlDoc.InnerText[len + 1] };
+							char[] nTxt = new char[2] { xmlDoc.InnerText[pos], xmlDoc.InnerText[pos + 1] };
 							ofdNotice[readOffset + index] = byte.Parse(new string(nTxt), NumberStyles.HexNumber, CultureInfo.InvariantCulture);
 							++index;
 						}
@@ -1180,7 +1179,7 @@ namespace braneLix
                 }
 
                 xmlAttr = xmlKkt.Attributes["MARK"];
-                if (xmlAttr == null || 0 != String.Compare(FISCL_FLASH_CHECK, xmlAttr.InnerText))
+                if (xmlAttr == null || 0 != String.Compare(FISCAL_FLASH_CHECK, xmlAttr.InnerText))
                 {
                     LOG.WARN($"Invalid or Not found xmlAttr check-MARK in {ansver}");
                     return false;
@@ -1317,12 +1316,12 @@ namespace braneLix
             return 0 == FiscalCommon.CmpBytes(byteAnswer, 0, xmlOK, 0, xmlOK.Length);
         }
 
-        public static bool IsXmlOK(string byteAnswer)
+        public static bool IsXmlOK(string txtAnswer)
         {
             const string sCMP = "<OK";
             // A string shorter than "<OK", such as "<O", compares as unequal, so the result is
             // false.
-            return byteAnswer != null && 0 == String.Compare(byteAnswer, 0, sCMP, 0, sCMP.Length, true);
+            return txtAnswer != null && 0 == String.Compare(txtAnswer, 0, sCMP, 0, sCMP.Length, true);
         }
 
         public bool exeFiscalCmd(string txtCmd, out string txtCmdAnswer, IFiscalSerialPort fiscalSerialPort, int timeOutMillis = GENERAL_CMD_TIMEOUT)
@@ -1336,7 +1335,7 @@ namespace braneLix
 
             // The answer is converted to text even on failure, so callers can see the device's
             // error text.
-            bool uspannoTrue = exeFiscalCmd(fiscalCmd, fiscalCmd.Length, out byte[] cmdAnswer, fiscalSerialPort, timeOutMillis);
+            bool exeTrue = exeFiscalCmd(fiscalCmd, fiscalCmd.Length, out byte[] cmdAnswer, fiscalSerialPort, timeOutMillis);
 
             //
 			// Ответ на фискальную команду преобразуем в текст
@@ -1347,7 +1346,7 @@ namespace braneLix
 			}
 			catch (Exception) { }
 
-			return uspannoTrue;
+			return exeTrue;
         }
 
         public bool exeFiscalCmd(byte[] fiscalCmd, int cmdLen, out byte[] cmdAnswer,
@@ -1663,10 +1662,10 @@ namespace braneLix
             {
                 oismVerify = true; // По умолчанию проверяем маркированные товары
 
-                string xmlFN = FiscalCommon.GetEncodingWinRU().GetString(fiscalCmd, 0, cmdLen);
-                LOG.DEBUG(xmlFN);
+                string xmlCmd = FiscalCommon.GetEncodingWinRU().GetString(fiscalCmd, 0, cmdLen);
+                LOG.DEBUG(xmlCmd);
                 XmlDocument xmlDoc = new XmlDocument();
-                xmlDoc.LoadXml(xmlFN);
+                xmlDoc.LoadXml(xmlCmd);
                 XmlElement xmlKkt = xmlDoc.DocumentElement;
                 XmlAttribute xmlAttr = null;
                 if (xmlKkt != null
