@@ -130,10 +130,10 @@ namespace braneLix
 	public interface IFiscalCmdPack
 	{
 		/// <summary>
-		/// Returns null when there is no pack queue for the given device; fiscalName is assigned
+		/// Returns null when there is no pack queue for the given device; cmdPackName is assigned
 		/// even then, as required of an out parameter.
 		/// </summary>
-		public ConcurrentQueue<IExeCmdPack>? getExeCmdPack(string fiscalMac, out string fiscalName);
+		public ConcurrentQueue<IExeCmdPack>? getExeCmdPack(string fiscalMac, out string cmdPackName);
 	}
 
 	// for braneLix - start instance of B-class - for monitoring/communications with mitsufiscal_2234

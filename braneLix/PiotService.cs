@@ -441,8 +441,7 @@ namespace braneLix
             {
                 // With no hold set, piotBlockExpireTime is DateTime.MinValue, so this is false and
                 // commands pass.
-                bool wait = DateTime.UtcNow < piotBlockExpireTime;
-                return wait;
+                return DateTime.UtcNow < piotBlockExpireTime;
             }
         }
 
@@ -588,17 +587,17 @@ namespace braneLix
             }
 
             // Регистрация кассира
-            Match cashierMath = Regex.Match(sendString, @"<\s*SET\s+CASHIER\s*=\s*[""']([^""']*)[""']\s+INN\s*=\s*[""']([^""']*)[""']\s*", RegexOptions.IgnoreCase);
+            Match cashierMatch = Regex.Match(sendString, @"<\s*SET\s+CASHIER\s*=\s*[""']([^""']*)[""']\s+INN\s*=\s*[""']([^""']*)[""']\s*", RegexOptions.IgnoreCase);
             // Group 1 succeeds only when both CASHIER and INN are present in that order. A command
             // with CASHIER alone does not match and falls through to the later checks.
-            if (cashierMath.Groups[1].Success)
+            if (cashierMatch.Groups[1].Success)
             {
                 if (SubscribeToCashierRegistration)
                 {
                     var cashier = new CashierInfo
                     {
-                        OperatorName = cashierMath.Groups[1].Value,
-                        OperatorVatin = cashierMath.Groups[2].Success ? cashierMath.Groups[2].Value : ""
+                        OperatorName = cashierMatch.Groups[1].Value,
+                        OperatorVatin = cashierMatch.Groups[2].Success ? cashierMatch.Groups[2].Value : ""
                     };
                     AddEvent(KktMessageKind.EventCashier, JsonFormatter.Default.Format(cashier));
                     LOG.DEBUG($"Add event to CashierRegistrationEvents {cashier}");
@@ -621,12 +620,12 @@ namespace braneLix
             // Сохранение результата записи чека
             if (Regex.IsMatch(sendString, @"<\s*DO\s+MARK\s*=\s*[""']SAVE[""']", RegexOptions.IgnoreCase))// что-то с сохранением
             {
-                Match matchItemEstimatedStatus = Regex.Match(receiveString, @"T2106\s*=\s*[""']([^""']*)[""']", RegexOptions.IgnoreCase);
-                if (matchItemEstimatedStatus.Success)
+                Match matchT2106 = Regex.Match(receiveString, @"T2106\s*=\s*[""']([^""']*)[""']", RegexOptions.IgnoreCase);
+                if (matchT2106.Success)
                 {
                     // The status is stored on the shared current code. It becomes part of the
                     // receipt only when the next DO MARK SET clones it into the list.
-                    tekimc.OfdStatus = matchItemEstimatedStatus.Groups[1].Value;
+                    tekimc.OfdStatus = matchT2106.Groups[1].Value;
                     LOG.TRACE("attribute T2106=" + tekimc.OfdStatus + " is saved in Imc ");
                 }
                 else
@@ -898,14 +897,14 @@ namespace braneLix
                     OnlineValidation onlineValidation = new OnlineValidation(matchImcCheckFlags.Groups[1].Value, itemInfoCheckResult);
                     // T2005 is parsed as hex. Bit 3 gives itemStatusCheck and bit 1 gives
                     // responseStatus. Example: "A" (binary 1010) sets both to true.
-                    int tagMatch = Convert.ToInt32(matchScannerResult.Groups[1].Value, 16);
+                    int scannerResult = Convert.ToInt32(matchScannerResult.Groups[1].Value, 16);
                     MarkOperatorResponse markOperatorResponse = new MarkOperatorResponse(
-                        ((tagMatch >> 3) & 1) != 0,
-                        ((tagMatch >> 1) & 1) != 0);
+                        ((scannerResult >> 3) & 1) != 0,
+                        ((scannerResult >> 1) & 1) != 0);
                     // offlineValidation and imcParams are the values kept from the last DO
                     // MARK='GET' handled by EventMarkGet. The online event therefore carries the
                     // offline result of whichever code was checked locally before it.
-                    OnlineEventData d = new OnlineEventData(
+                    OnlineEventData onlineData = new OnlineEventData(
                         imcParams,
                         offlineValidation,
                         onlineValidation,
@@ -914,7 +913,7 @@ namespace braneLix
                         "correct");
                     ImcData data = new ImcData
                     {
-                        JsonData = JsonSerializer.Serialize(d)
+                        JsonData = JsonSerializer.Serialize(onlineData)
                     };
                     string message = JsonFormatter.Default.Format(data);
                     AddEvent(KktMessageKind.EventImcOnline, message);
@@ -941,14 +940,14 @@ namespace braneLix
                 return false;
             }
 
-            var cmdTry = Encoding.UTF8.GetBytes("<DO MARK='TRY'");
-            var cmdTry2 = Encoding.UTF8.GetBytes("<DO MARK=\"TRY\"");
+            var cmdSingleQuote = Encoding.UTF8.GetBytes("<DO MARK='TRY'");
+            var cmdDoubleQuote = Encoding.UTF8.GetBytes("<DO MARK=\"TRY\"");
 
             // Matches only when the command starts exactly with the prefix, with no leading space,
             // in upper case, with either quote style. Bytes are compared from offset 0. cmdLen
             // guards against a buffer shorter than the prefix.
-            return (cmdLen >= cmdTry.Length && FiscalCommon.CmpBytes(fiscalCmd, 0, cmdTry, 0, cmdTry.Length) == 0 ||
-                    cmdLen >= cmdTry2.Length && FiscalCommon.CmpBytes(fiscalCmd, 0, cmdTry2, 0, cmdTry2.Length) == 0);
+            return (cmdLen >= cmdSingleQuote.Length && FiscalCommon.CmpBytes(fiscalCmd, 0, cmdSingleQuote, 0, cmdSingleQuote.Length) == 0 ||
+                    cmdLen >= cmdDoubleQuote.Length && FiscalCommon.CmpBytes(fiscalCmd, 0, cmdDoubleQuote, 0, cmdDoubleQuote.Length) == 0);
         }
 
         private static bool IsFiscalCmd_MarkGet(byte[] fiscalCmd, int cmdLen)
@@ -958,11 +957,11 @@ namespace braneLix
                 return false;
             }
 
-            var cmdTry = Encoding.UTF8.GetBytes("<DO MARK='GET'");
-            var cmdTry2 = Encoding.UTF8.GetBytes("<DO MARK=\"GET\"");
+            var cmdSingleQuote = Encoding.UTF8.GetBytes("<DO MARK='GET'");
+            var cmdDoubleQuote = Encoding.UTF8.GetBytes("<DO MARK=\"GET\"");
 
-            return (cmdLen >= cmdTry.Length && FiscalCommon.CmpBytes(fiscalCmd, 0, cmdTry, 0, cmdTry.Length) == 0 ||
-                    cmdLen >= cmdTry2.Length && FiscalCommon.CmpBytes(fiscalCmd, 0, cmdTry2, 0, cmdTry2.Length) == 0);
+            return (cmdLen >= cmdSingleQuote.Length && FiscalCommon.CmpBytes(fiscalCmd, 0, cmdSingleQuote, 0, cmdSingleQuote.Length) == 0 ||
+                    cmdLen >= cmdDoubleQuote.Length && FiscalCommon.CmpBytes(fiscalCmd, 0, cmdDoubleQuote, 0, cmdDoubleQuote.Length) == 0);
         }
 
         public static bool IsFiscalCmd_MarkReq(byte[] fiscalCmd, int cmdLen)
@@ -972,11 +971,11 @@ namespace braneLix
                 return false;
             }
 
-            var cmdTry = Encoding.UTF8.GetBytes("<DO MARK='REQ'");
-            var cmdTry2 = Encoding.UTF8.GetBytes("<DO MARK=\"REQ\"");
+            var cmdSingleQuote = Encoding.UTF8.GetBytes("<DO MARK='REQ'");
+            var cmdDoubleQuote = Encoding.UTF8.GetBytes("<DO MARK=\"REQ\"");
 
-            return (cmdLen >= cmdTry.Length && FiscalCommon.CmpBytes(fiscalCmd, 0, cmdTry, 0, cmdTry.Length) == 0 ||
-                    cmdLen >= cmdTry2.Length && FiscalCommon.CmpBytes(fiscalCmd, 0, cmdTry2, 0, cmdTry2.Length) == 0);
+            return (cmdLen >= cmdSingleQuote.Length && FiscalCommon.CmpBytes(fiscalCmd, 0, cmdSingleQuote, 0, cmdSingleQuote.Length) == 0 ||
+                    cmdLen >= cmdDoubleQuote.Length && FiscalCommon.CmpBytes(fiscalCmd, 0, cmdDoubleQuote, 0, cmdDoubleQuote.Length) == 0);
         }
 
         /// <summary>
@@ -1078,17 +1077,17 @@ namespace braneLix
         {
             if (SubscribeToIsmNotice)
             {
-                Match matchOisConntOfdNoticeEnteredIntoDb = Regex.Match(cmdAnswer, @"PENDING\s*=\s*[""']([^""']*)[""']", RegexOptions.IgnoreCase);
-                Match matchOisNumberOfOfdMessageForOur = Regex.Match(cmdAnswer, @"CURRENT\s*=\s*[""']([^""']*)[""']", RegexOptions.IgnoreCase);
+                Match matchPending = Regex.Match(cmdAnswer, @"PENDING\s*=\s*[""']([^""']*)[""']", RegexOptions.IgnoreCase);
+                Match matchCurrent = Regex.Match(cmdAnswer, @"CURRENT\s*=\s*[""']([^""']*)[""']", RegexOptions.IgnoreCase);
                 Match matchDate = Regex.Match(cmdAnswer, @"DATE\s*=\s*[""']([^""']*)[""']", RegexOptions.IgnoreCase);
                 Match matchTime = Regex.Match(cmdAnswer, @"TIME\s*=\s*[""']([^""']*)[""']", RegexOptions.IgnoreCase);
 
-                if (matchOisNumberOfOfdMessageForOur.Success &&
-                    matchOisConntOfdNoticeEnteredIntoDb.Success &&
+                if (matchCurrent.Success &&
+                    matchPending.Success &&
                     matchTime.Success &&
                     matchDate.Success)
                 {
-                    if (int.TryParse(matchOisNumberOfOfdMessageForOur.Groups[1].Value, out int intResult))
+                    if (int.TryParse(matchCurrent.Groups[1].Value, out int intResult))
                     {
                         if (intResult == 0)
                         {
@@ -1110,13 +1109,13 @@ namespace braneLix
                             };
                             if (OismData.IsData)
                             {
-                                if (matchOisConntOfdNoticeEnteredIntoDb.Groups[1].Value != OismData.CountData ||
+                                if (matchPending.Groups[1].Value != OismData.CountData ||
                                     noticeData.NoticeId != OismData.NoticeData.NoticeId)
                                 {
                                     AddEventOFD(OismData.NoticeData);
                                 }
                             }
-                            OismData = new OFDData(noticeData, true, matchOisConntOfdNoticeEnteredIntoDb.Groups[1].Value);
+                            OismData = new OFDData(noticeData, true, matchPending.Groups[1].Value);
                         }
                     }
                     else
@@ -1138,7 +1137,7 @@ namespace braneLix
                     }
                     LOG.ERR(
                         $"Response to the GET INFO='O' command does not contain a tag " +
-                        $"{(!matchOisNumberOfOfdMessageForOur.Success ? "CURRENT" : "")} " +
+                        $"{(!matchCurrent.Success ? "CURRENT" : "")} " +
                         $"{(!matchDate.Success ? "DATE" : "")} " +
                         $"{(!matchTime.Success ? "TIME" : "")}");
                 }
@@ -1147,8 +1146,8 @@ namespace braneLix
 
         /// <summary>
         /// Returns true with an error 621 answer only when the skip-answer setting is neither
-        /// LockSale nor Skip. The default set in the field initializer is LockSale, so nothing is
-        /// blocked until SetSetting changes it.
+        /// OismSkipForbid nor OismSkipAllow. The default set in the field initializer is
+        /// OismSkipForbid, so nothing is blocked until SetSetting changes it.
         /// </summary>
         public bool IsOISMBlock(ref byte[] cmdAnswer)
         {
