@@ -105,7 +105,7 @@ namespace braneLix
             // The tray runs on its own thread because Application.Run blocks, and NotifyIcon,
             // context menus and the Clipboard need a single-threaded apartment with a message
             // loop.
-            Thread mitSTAThread = new Thread(() =>
+            Thread trayThread = new Thread(() =>
             {
                 // Fixed menu items are handled first and then return through the combined check
                 // below; any other clicked item is treated as a register entry whose Name is its
@@ -127,7 +127,7 @@ namespace braneLix
                         {
                             try
                             {
-                                System.Diagnostics.Process.Start("explorer", "\"" + BraneLixCfg.GetSolrerexDataDir1() + "\"");
+                                System.Diagnostics.Process.Start("explorer", "\"" + BraneLixCfg.GetSolrerexDataDir() + "\"");
                             }
                             catch (System.Exception ex)
                             {
@@ -235,8 +235,8 @@ namespace braneLix
             });
             // The apartment state must be set before Start, because it cannot be changed once the
             // thread is running.
-            mitSTAThread.SetApartmentState(ApartmentState.STA);
-            mitSTAThread.Start();
+            trayThread.SetApartmentState(ApartmentState.STA);
+            trayThread.Start();
         }
 
         /// <summary>
@@ -316,7 +316,7 @@ namespace braneLix
         }
 
         /// <summary>
-        /// Запись порта ПИоТ в конфигурационный файл '{path_data}/BraneLixCfg.cfg'.
+        /// Запись порта ПИоТ в конфигурационный файл '{path_data}/BraneLix.cfg'.
         /// </summary>
         private void OnPiotPortReady(int piotPort)
         {

@@ -37,8 +37,8 @@ namespace braneLix
 
         public BraneLixTrayMenu(EventHandler eventExitProcess_)
         {
-            // Forced non-null, so every register item built in reloadFiscalItem is given this
-            // image.
+            // The ! only quiets the nullable check: when the resource cannot be loaded, the
+            // register items built in reloadFiscalItem have no image.
             bmpCashier = LoadAssemblyBMP("resources.cashier32x32.png")!;
             Bitmap? bmpLogWnd = LoadAssemblyBMP("resources.wnd_log32x32.png");
             Bitmap? bmpMinWnd = LoadAssemblyBMP("resources.wnd_min32x32.png");
@@ -104,7 +104,7 @@ namespace braneLix
 
             for (int i = 0; fiscals != null && i < fiscals.Length; ++i)
             {
-                string fmac_ = fiscals[i].ToString()!;
+                string fiscalTitle = fiscals[i].ToString()!;
                 ToolStripItem tsm = new ToolStripMenuItem(fiscals[i].ToString(), bmpCashier);
                 tsm.Name = fiscals[i].FiscalMac;
                 // Starts disabled with the default caption. TxtMItem.updateMItem enables it once a
@@ -112,7 +112,7 @@ namespace braneLix
                 tsm.Enabled = false;
                 // A repeated FiscalMac replaces the earlier entry, so the last register in the
                 // array wins.
-                fiscalMac2MenuItems[fiscals[i].FiscalMac] = new TxtMItem(fmac_, tsm);
+                fiscalMac2MenuItems[fiscals[i].FiscalMac] = new TxtMItem(fiscalTitle, tsm);
             }
         }
 

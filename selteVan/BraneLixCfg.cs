@@ -249,7 +249,7 @@ namespace selteVan
         /// Returns the common application data subfolder, creating it when needed, or null on any
         /// failure.
         /// </summary>
-        public static string GetSolrerexDataDir1()
+        public static string GetSolrerexDataDir()
         {
             try {
                 string commonDir = Path.Combine(
@@ -268,7 +268,7 @@ namespace selteVan
         }
         public static string GetSolrerexUserDataDir()
         {
-            string commonDir = GetSolrerexDataDir1();
+            string commonDir = GetSolrerexDataDir();
             if (null == commonDir) {
                 return null;
             }
@@ -290,7 +290,7 @@ namespace selteVan
         /// </summary>
         public static string GetSolrerexDataFPath(string fpath)
         {
-            string commonDir = GetSolrerexDataDir1();
+            string commonDir = GetSolrerexDataDir();
             if (null == commonDir) {
                 return null;
             }

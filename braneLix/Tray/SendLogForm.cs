@@ -189,14 +189,14 @@ namespace braneLix.Tray
 
             // Null, empty and blank entries are dropped before Trim. Distinct runs after Trim, so
             // " 123" and "123" become one entry.
-            string[] kssnList = (fiscalSNs ?? Array.Empty<string>())
+            string[] kkmSNs = (fiscalSNs ?? Array.Empty<string>())
                 .Where(s => !string.IsNullOrWhiteSpace(s))
                 .Select(s => s.Trim())
                 .Distinct()
                 .ToArray();
 
             // With no known numbers, the log is tried first. Manual entry is the last resort.
-            if (kssnList.Length == 0)
+            if (kkmSNs.Length == 0)
             {
                 string serial = LogSender.TryFindSerialFromLog();
                 if (!string.IsNullOrEmpty(serial))
@@ -222,13 +222,13 @@ namespace braneLix.Tray
                                       "Старшие 4 разряда будут заменены на 9999 — признак ручного ввода.";
                 }
             }
-            else if (kssnList.Length == 1)
+            else if (kkmSNs.Length == 1)
             {
                 manualMode = false;
                 txtKkmManual.Visible = false;
                 cmbKkm.Visible = true;
                 cmbKkm.Items.Clear();
-                cmbKkm.Items.Add(kssnList[0]);
+                cmbKkm.Items.Add(kkmSNs[0]);
                 cmbKkm.SelectedIndex = 0;
                 cmbKkm.Enabled = false;
                 lblKkmInfo.Text = "Номер кассы (ККТ):";
@@ -239,7 +239,7 @@ namespace braneLix.Tray
                 txtKkmManual.Visible = false;
                 cmbKkm.Visible = true;
                 cmbKkm.Items.Clear();
-                foreach (string s in kssnList)
+                foreach (string s in kkmSNs)
                     cmbKkm.Items.Add(s);
                 cmbKkm.SelectedIndex = 0;
                 cmbKkm.Enabled = true;
