@@ -9,12 +9,12 @@ namespace braneLix
   /// Worker thread that polls each notifier for queued notices and sends them one at a time to the
   /// operator.
   /// </summary>
-  public class FdoBasicThread<TNotifyInterace>
+  public class FdoBasicThread<TNotifyInterface>
   {
     public readonly byte[] expectedSignature;
 
     private StopRequired stopRequired;
-    private TNotifyInterace[] fdoNotifiers;
+    private TNotifyInterface[] fdoNotifiers;
     private string fdoName;
     private Thread currThread;
 
@@ -22,7 +22,7 @@ namespace braneLix
     /// Construction only prepares the thread; nothing runs until startThread is called.
     /// </summary>
     public FdoBasicThread( ref StopRequired stopRequired_
-                         , TNotifyInterace[] fdoNotifiers_
+                         , TNotifyInterface[] fdoNotifiers_
                          , string fdoName_, byte[] expectedSignature_ 
                          )
     {
@@ -92,7 +92,7 @@ namespace braneLix
     {
       int countProcessedNotices = 0;
       Socket socketFDO = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-      foreach(TNotifyInterace inotify in fdoNotifiers )
+      foreach(TNotifyInterface inotify in fdoNotifiers )
       {
         // A notifier that does not implement INotifyFDO throws here, which stops the rest of this
         // pass.

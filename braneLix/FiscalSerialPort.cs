@@ -9,7 +9,7 @@ public interface IFiscalSerialPort
     string[] getPortNames();
     string getPortName();
     bool isOpened();
-    public bool setBaudRate(int baudRates);
+    public bool setBaudRate(int baudRate);
     public bool openSerialPort(string serialPortName, int baudRate, int newWriteTimeout, StopRequired stopRequired);
     public void closeSerialPort();
     bool exeCmd(string txtCmd, out string txtAnswer, int newReadTimeout);

@@ -276,7 +276,7 @@ public class FiscalThreadStatus
         }
     }
     
-    public bool UpdateFN {
+    public bool UpdateFW {
         get => 1 == Interlocked.Read(ref updateFW);
         set
         {
@@ -325,18 +325,18 @@ public class FiscalThreadStatus
             string? stickSign = null;
             // With no serial number and no blocked port, newStatusTxt stays null and the stored
             // status text becomes null.
-            var isFZSN = null != fiscalSnFW && !string.IsNullOrEmpty(fiscalSnFW.fiscalSN);
+            var hasFiscalSN = null != fiscalSnFW && !string.IsNullOrEmpty(fiscalSnFW.fiscalSN);
             var currBraneLixRestAnswer = CurrBraneLixRestAnswer;
             if (BlockedSocket)
             {
                 newStatusTxt = $"{SocketPort}: заблокирован порт";
             }
-            else if (isFZSN)
+            else if (hasFiscalSN)
             {
                 string? txt = null;
                 // A running update takes precedence over an FN error, and either one hides the
                 // firmware mismatch mark.
-                if (UpdateFN)
+                if (UpdateFW)
                 {
                     txt = "ОБНОВЛЕНИЕ";
                 }

@@ -59,14 +59,14 @@ public class FiscalStatusService : IFiscalStatusGet, IFiscalStatusSet, ISolrerex
     {
         if (status(fiscalMac) is not { } st)
             return false;
-        st.UpdateFN = true;
+        st.UpdateFW = true;
         return st.startUpgradeFW(imgInfoFW, postApiDownloadFW_);
     }
     public bool endUpgradeFW(string fiscalMac, bool upgradeResult, string endTxtMsg_)
     {
         if (status(fiscalMac) is not { } st)
             return false;
-        st.UpdateFN = false;
+        st.UpdateFW = false;
         return st.endUpgradeFW(upgradeResult, endTxtMsg_);
     }
     public bool setDownloadedBytesImgFW(string fiscalMac, long downloadedSize_)

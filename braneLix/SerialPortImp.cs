@@ -21,11 +21,11 @@ public class FiscalSerialPortImpl : IFiscalSerialPort
     string IFiscalSerialPort.getPortName() => systemSerialPort?.PortName ?? "";
     void IFiscalSerialPort.closeSerialPort() => close();
     bool IFiscalSerialPort.isOpened() => systemSerialPort is { IsOpen: true };
-    bool IFiscalSerialPort.setBaudRate(int baudRates)
+    bool IFiscalSerialPort.setBaudRate(int baudRate)
     {
         if (systemSerialPort == null)
             return false;
-        systemSerialPort.BaudRate = baudRates;
+        systemSerialPort.BaudRate = baudRate;
         return true;
     }
     bool IFiscalSerialPort.openSerialPort(string serialPortName, int baudRate, int newWriteTimeout, StopRequired stopRequired_)
@@ -75,7 +75,7 @@ public class FiscalSerialPortImpl : IFiscalSerialPort
         {
         }
     }
-    public static bool ExeFiscalCmd<TSerialPort>(byte[] cmdBytes1, int cmdByteLen, out byte[] byteAnswer, int newReadTimeout, TSerialPort serialPort, StopRequired stopRequired) where TSerialPort : ISerialPort
+    public static bool ExeFiscalCmd<TSerialPort>(byte[] payload, int cmdByteLen, out byte[] byteAnswer, int newReadTimeout, TSerialPort serialPort, StopRequired stopRequired) where TSerialPort : ISerialPort
     {
         byteAnswer = new byte[0];
         if (serialPort == null)
@@ -90,20 +90,20 @@ public class FiscalSerialPortImpl : IFiscalSerialPort
 
         // ETB bytes in the payload are dropped from the frame, so inxCmd can stop short of the
         // array end.
-        int i = 0, inxCmd = 3, skipByteCount = 0;
+        int i = 0, inxCmd = 3, payloadLen = 0;
         for (; i < cmdByteLen; i++)
-            if (cmdBytes1[i] != ETB_17)
+            if (payload[i] != ETB_17)
             {
-                cmdBytes[inxCmd] = cmdBytes1[i];
-                skipByteCount++;
+                cmdBytes[inxCmd] = payload[i];
+                payloadLen++;
                 inxCmd++;
             }
         cmdBytes[inxCmd] = ETX_3;
         inxCmd++;
-        // The length field is little-endian and holds skipByteCount, the payload size after ETB
+        // The length field is little-endian and holds payloadLen, the payload size after ETB
         // bytes are dropped; for 300 bytes it is 44 then 1.
-        cmdBytes[1] = Convert.ToByte(skipByteCount % 256);
-        cmdBytes[2] = Convert.ToByte(skipByteCount / 256);
+        cmdBytes[1] = Convert.ToByte(payloadLen % 256);
+        cmdBytes[2] = Convert.ToByte(payloadLen / 256);
         // The LRC is the XOR of every byte from STX through ETX.
         cmdBytes[inxCmd] = Calc_LRC(cmdBytes, 0, inxCmd);
         inxCmd++;

@@ -195,19 +195,19 @@ namespace selteVan
         /// </summary>
         public static int FindFreeSocketPort(ISolrerexConnect solrerexConnect_, int reservedPort = -1 )
         {
-            Int32 defaultSocketPort = BraneLixCfg.PREDEF_SOCKET_PORT;
+            Int32 socketPort = BraneLixCfg.PREDEF_SOCKET_PORT;
             const int MAX_TRIES=5; // try 5 ports only
             for (int i = 0; i < MAX_TRIES && solrerexConnect_!=null; i++ ) {
-                if (reservedPort != defaultSocketPort ) {
-                    if (!solrerexConnect_.checkSocketConnect(BraneLixCfg.LOCALHOST_IP, defaultSocketPort)) {
-                        return defaultSocketPort;
+                if (reservedPort != socketPort ) {
+                    if (!solrerexConnect_.checkSocketConnect(BraneLixCfg.LOCALHOST_IP, socketPort)) {
+                        return socketPort;
                     }
                 }
-                defaultSocketPort++;
+                socketPort++;
             }
             // reset
-            defaultSocketPort = BraneLixCfg.PREDEF_SOCKET_PORT;
-            return defaultSocketPort + Convert.ToInt32(reservedPort == defaultSocketPort);
+            socketPort = BraneLixCfg.PREDEF_SOCKET_PORT;
+            return socketPort + Convert.ToInt32(reservedPort == socketPort);
         }
 
         /// <summary>
@@ -303,8 +303,7 @@ namespace selteVan
                 if(BraneLixCfg.IsWritable(commonPath)) {
                     return commonPath;
                 }
-                string userPath = Path.Combine(GetSolrerexUserDataDir(), fpath);
-                return userPath;
+                return Path.Combine(GetSolrerexUserDataDir(), fpath);
             } catch {            
             }
             return null;

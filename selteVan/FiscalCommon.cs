@@ -44,7 +44,7 @@ public	class AtomicBool
 	/// Only a stored 1 reads as true; setVal returns the previous value.
 	/// </summary>
 	public bool isTrue()	{	return 1 == System.Threading.Interlocked.Read(ref val);		}
-	public bool setVal( bool newVal)	{	return 1 ==System.Threading.Interlocked.Exchange( ref val, newVal?(long)1:(long)0);	}
+	public bool setVal( bool newVal)	{	return 1 ==System.Threading.Interlocked.Exchange( ref val, newVal?1:0);	}
 } // AtomicBool
 
 
@@ -86,15 +86,15 @@ public	class AtomicBool
 	//---------------------------------------------------
 	public static System.Text.Encoding	GetEncodingWinRU()
 {
-	var disp = System.Text.CodePagesEncodingProvider.Instance.GetEncoding( 1251);
+	var encoding = System.Text.CodePagesEncodingProvider.Instance.GetEncoding( 1251);
 	// Falls back to ASCII if code page 1251 is unavailable, so Cyrillic text would be lost.
-	return disp!=null? disp: System.Text.Encoding.ASCII;
+	return encoding!=null? encoding: System.Text.Encoding.ASCII;
 }
 //---------------------------------------------------
 public static System.Text.Encoding	GetDeviceEncoding()
 {
-	var disp = System.Text.CodePagesEncodingProvider.Instance.GetEncoding( 866);
-	return disp!=null? disp: System.Text.Encoding.ASCII;
+	var encoding = System.Text.CodePagesEncodingProvider.Instance.GetEncoding( 866);
+	return encoding!=null? encoding: System.Text.Encoding.ASCII;
 }
 	//---------------------------------------------------
 	public static int ToInt( string txtNumber)
@@ -180,9 +180,9 @@ public static System.Text.Encoding	GetDeviceEncoding()
 				return -1;
 			if( !int.TryParse( othrSubVers[i], out var v2))
 				return  1;
-			var v3= v1.CompareTo( v2);
-			if( v3!=0)
-				return v3;
+			var cmp= v1.CompareTo( v2);
+			if( cmp!=0)
+				return cmp;
 			}
 		// When all shared parts match, the version with more parts is greater: "1.2.1" vs "1.2"
 		// gives 3-2 = 1.
@@ -356,10 +356,10 @@ public class ListMessages : List<CodeMsg>
 		return null;
 	}
 	//-------------------------------------------
-	public CodeMsg	FindMsgForCode( string code)
+	public CodeMsg	FindMsgForCode( string message)
 	{
 		for( int i=0; i<this.Count; i++)
-			if( this[i].message.ToString()==code)
+			if( this[i].message==message)
 				return this[i];
 		return null;
 	}

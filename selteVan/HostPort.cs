@@ -3,7 +3,7 @@ using System;
 namespace selteVan
 {
 	/// <summary>
-	/// Host and local socket port pair; a port below 1 or a null or empty host counts as empty.
+	/// Host and port pair; a port below 1 or a null or empty host counts as empty.
 	/// </summary>
 	public class HostPort
 	{

@@ -124,10 +124,10 @@ public class CloudTests
         FiscalWorker worker = Worker(port, cfg, out FiscalStatusService statusService);
         worker.status.setFiscalSN(port.Serial, "1.2.22");
         statusService.startUpgradeFW(new FiscalInfoFW(port.Mac, port.Serial, new ImgInfoFW("1.2.23", 40, 1), "/fw"));
-        Assert.True(worker.status.UpdateFN);
+        Assert.True(worker.status.UpdateFW);
         Assert.True(new BraneLixWebThread(new BraneLixRestClient(cfg), statusService).downloadBlock());
         Assert.Equal(StatusUpgradeFW.FAILED, statusService.getStatusUpgradeFW(port.Mac, out _));
-        Assert.False(worker.status.UpdateFN);
+        Assert.False(worker.status.UpdateFW);
         Assert.Contains("Ошибка загрузки FW 1.2.23", statusService.getTxtRecordsUpradeFW(port.Mac).Last().txt);
     }
 

@@ -25,7 +25,7 @@ class FakeFiscalPort : IFiscalSerialPort
     public string[] getPortNames() => PortNames;
     public string getPortName() => portName;
     public bool isOpened() => opened;
-    public bool setBaudRate(int baudRates) => true;
+    public bool setBaudRate(int baudRate) => true;
     public bool openSerialPort(string serialPortName, int baudRate, int newWriteTimeout, StopRequired stopRequired)
     {
         portName = serialPortName;
