@@ -143,8 +143,7 @@ public class FiscalCmdPack
         {
             if (cmdList == null)
                 return true;
-            int lastInx = getLastCmdInx();
-            return lastInx >= cmdList.Count;
+            return getLastCmdInx() >= cmdList.Count;
         }
         public int getLastCmdInx()
         {
@@ -191,7 +190,7 @@ public class FiscalCmdPack
         {
             try
             {
-                return setLastAnswerPrivt(solrerexAnswer);
+                return setLastAnswer(solrerexAnswer);
             }
             catch (Exception ex)
             {
@@ -205,8 +204,7 @@ public class FiscalCmdPack
             // endPack never moves the index back once the pack is finished or cancelled.
             if (cmdList == null || getLastCmdInx() >= cmdList.Count)
                 return;
-            int lastInx = cmdList.Count;
-            Interlocked.Exchange(ref lastCmdInx, lastInx);
+            Interlocked.Exchange(ref lastCmdInx, cmdList.Count);
         }
         public int getCmdTimeoutMillis()
         {
@@ -223,7 +221,7 @@ public class FiscalCmdPack
         }
         #endregion set/get
 
-        private bool setLastAnswerPrivt(string solrerexAnswer)
+        private bool setLastAnswer(string solrerexAnswer)
         {
             int inxCmd = getLastCmdInx();
             if (0 > inxCmd || inxCmd >= cmdList!.Count)

@@ -130,11 +130,11 @@ namespace braneLix.Tray
                     // The percentage is taken before the increment, so with 11 commands the first
                     // is reported as 0 and the last as round(10 * 100 / 11) = 91. The bar reaches
                     // neither 100 here nor anywhere else.
-                    int exePrecent = Convert.ToInt32(i * (100.0 / totalCmdCount));
+                    int exePercent = Convert.ToInt32(i * (100.0 / totalCmdCount));
                     FormTxtLine[] strLines = postRunCmdPack.postRun(
                         cmdPack.getSolrerexCmd(i), cmdPack.getSolrerexAnswer(i), cmdPack.getSolrerexAnswerDateTime(i),
-                        currFormCtrl.getCUrrFiscalMAC());
-                    worker.ReportProgress(exePrecent, strLines);
+                        currFormCtrl.getCurrFiscalMAC());
+                    worker.ReportProgress(exePercent, strLines);
                     i += 1;
                 }
 
@@ -162,7 +162,7 @@ namespace braneLix.Tray
             // This counts loop passes, not milliseconds. An idle pass sleeps 100 ms, so 6000 idle
             // passes are roughly 600 s without a new percentage or record before the timeout
             // message is reported.
-            int waitStageBegin = 6000;
+            int idlePassesLeft = 6000;
 
 
             TxtRecord[] txtRecords = null;
@@ -175,11 +175,11 @@ namespace braneLix.Tray
                 {
                     return false;
                 }
-                if (waitStageBegin < 0)
+                if (idlePassesLeft < 0)
                 {
                     TxtRecord[] timeoutRecs = new[] { new TxtRecord(
                         "Превышение времени ожидание окончания обновления FW.",
-                            (TxtRecord.RecType)(-1)) };
+                            TxtRecord.RecType.ERR) };
                     worker.ReportProgress(persentProgress, timeoutRecs);
                     return false;
                 }
@@ -191,7 +191,7 @@ namespace braneLix.Tray
                 {
                     // Any change in percentage or any new record resets the idle countdown. A pass
                     // that reports something does not sleep, so the next poll follows at once.
-                    waitStageBegin = 6000;
+                    idlePassesLeft = 6000;
                     txtRecInx += txtRecords==null ? 0 : txtRecords.Length;
                     worker.ReportProgress(persentProgress, txtRecords);
                 } else
@@ -200,7 +200,7 @@ namespace braneLix.Tray
                 }
 
                 prevProgress = persentProgress;
-                waitStageBegin -= 1;
+                idlePassesLeft -= 1;
             }
 
             // One final fetch after the device leaves Flashing, so records written during the last
@@ -355,7 +355,7 @@ namespace braneLix.Tray
         /// </summary>
         private void appendTxtLines(FormTxtLine[] txtLines)
         {
-            if (txtLines == null || currFormCtrl.getCurrFiscalCmdPack() == null)
+            if (txtLines == null || currFormCtrl.getLastFiscalCmdPack() == null)
             {
                 return;
             }
@@ -748,7 +748,7 @@ namespace braneLix.Tray
         private readonly IFiscalInfoForm thisForm = null;
         private readonly IFiscalCmdPack fiscalCmdPack = null;
         private string currFiscalMac = null;
-        private ConcurrentQueue<IExeCmdPack> currFiscalCmdPack = null;
+        private ConcurrentQueue<IExeCmdPack> exeCmdQueue = null;
         private FiscalCmdPack lastFiscalCmdPack = null;
         private readonly IFiscalStatusGet fiscalStatusGet;
         private readonly ISolrerexUpgrade solrerexUpgrade;
@@ -776,7 +776,7 @@ namespace braneLix.Tray
             this.refreshFiscal();
         }
 
-        public string getCUrrFiscalMAC()
+        public string getCurrFiscalMAC()
         {
             return currFiscalMac;
         }
@@ -784,43 +784,43 @@ namespace braneLix.Tray
 
         private void refreshFiscal()
         {
-            string optionalMessage = null;
-            ConcurrentQueue<IExeCmdPack> cmdPackQuee = null;
+            string cmdPackName = null;
+            ConcurrentQueue<IExeCmdPack> cmdPackQueue = null;
             if (fiscalCmdPack != null)
             {
-                cmdPackQuee = fiscalCmdPack.getExeCmdPack(currFiscalMac, out optionalMessage);
+                cmdPackQueue = fiscalCmdPack.getExeCmdPack(currFiscalMac, out cmdPackName);
             }
 
             // A different queue instance means another device or a new connection, so the old
             // report and last pack are discarded.
-            if (currFiscalCmdPack != cmdPackQuee)
+            if (exeCmdQueue != cmdPackQueue)
             {
                 lastFiscalCmdPack = null;
                 thisForm.resetForm();
             }
 
-            currFiscalCmdPack = cmdPackQuee;
+            exeCmdQueue = cmdPackQueue;
             if (thisForm != null)
             {
-                thisForm.setFormTitle(optionalMessage);
+                thisForm.setFormTitle(cmdPackName);
             }
         }
 
 
         public void refreshFormTitle()
         {
-            string optionalMessage = null;
+            string cmdPackName = null;
             if (fiscalCmdPack == null || thisForm == null)
             {
                 return;
             }
-            fiscalCmdPack.getExeCmdPack(currFiscalMac, out optionalMessage);
-            thisForm.setFormTitle(optionalMessage);
+            fiscalCmdPack.getExeCmdPack(currFiscalMac, out cmdPackName);
+            thisForm.setFormTitle(cmdPackName);
         }
 
 
         // возвращается последняя добавленная команда, но выполняться могут предыдущие.
-        public FiscalCmdPack getCurrFiscalCmdPack()
+        public FiscalCmdPack getLastFiscalCmdPack()
         {
             return lastFiscalCmdPack;
         }
@@ -840,36 +840,36 @@ namespace braneLix.Tray
         
         public void onCloseForm()
         {
-            currFiscalCmdPack = null;
+            exeCmdQueue = null;
         }
 
 
         public bool startUpgradeFW(out StatusUpgradeFW statusUpgrade_)
         {
             statusUpgrade_ = 0;
-            string optionalMessage = null;
-            FiscalInfoFW avsConfig = fiscalStatusGet.getAvailableInfoFW(currFiscalMac, out optionalMessage);
-            if (avsConfig == null || avsConfig.imgInfoFW == null)
+            string currFiscalFW = null;
+            FiscalInfoFW availableFW = fiscalStatusGet.getAvailableInfoFW(currFiscalMac, out currFiscalFW);
+            if (availableFW == null || availableFW.imgInfoFW == null)
             {
                 thisForm.showMessageBoxWarn("Нет данных о доступном обновлении FW."
                     , "Обновление FW отменено.");
                 return false;
             }
 
-            // The installed version comes back in optionalMessage. An update to the same version
+            // The installed version comes back in currFiscalFW. An update to the same version
             // string is refused.
-            if (string.Compare(optionalMessage, avsConfig.imgInfoFW.fwVersion) == 0)
+            if (string.Compare(currFiscalFW, availableFW.imgInfoFW.fwVersion) == 0)
             {
                 thisForm.showMessageBoxWarn(
-                    "Установленная версия FW " + optionalMessage + " совпадает с версией на обновление FW."
+                    "Установленная версия FW " + currFiscalFW + " совпадает с версией на обновление FW."
                     , "Обновление FW отменено.");
                 return false;
             }
 
-            if (!solrerexUpgrade.startUpgradeFW(avsConfig))
+            if (!solrerexUpgrade.startUpgradeFW(availableFW))
             {
                 thisForm.showMessageBoxWarn("Не удалось начать это обновление до версии FW "
-                    + avsConfig.imgInfoFW.fwVersion + "."
+                    + availableFW.imgInfoFW.fwVersion + "."
                     , "Обновление FW отменено.");
                 return false;
             }
@@ -902,13 +902,13 @@ namespace braneLix.Tray
                 return false;
             }
 
-            if (currFiscalCmdPack == null)
+            if (exeCmdQueue == null)
             {
                 showMessageBoxWarn("Не найден Solrerex KKT.");
                 return false;
             }
 
-            if (!currFiscalCmdPack.IsEmpty)
+            if (!exeCmdQueue.IsEmpty)
             {
                 showMessageBoxWarn("Solrerex KKT занят другой задачей.");
                 return false;
@@ -935,7 +935,7 @@ namespace braneLix.Tray
                 return false;
             }
 
-            currFiscalCmdPack.Enqueue(exeCmdPack);
+            exeCmdQueue.Enqueue(exeCmdPack);
             lastFiscalCmdPack = newCmdPack;
 
             // At this point the pack is already queued and recorded as the last one. Returning

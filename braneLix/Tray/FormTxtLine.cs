@@ -106,7 +106,7 @@ namespace braneLix.Tray
             return new FormTxtLine(txt_, Color.Red);
         }
 
-        public static FormTxtLine NewNonePrintable(string txt_, Color txtClr_)
+        public static FormTxtLine NewNonPrintable(string txt_, Color txtClr_)
         {
             return new FormTxtLine(txt_, HorizontalAlignment.Left, txtClr_, false, false);
         }

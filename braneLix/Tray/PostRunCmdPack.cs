@@ -55,7 +55,7 @@ namespace braneLix.Tray
             }
             else if (CmpSolrerexCmd(solrerexCmd, "<GET OISM='?'/>") == 0)
             {
-                return PostRun_GetOisStatus(solrerexAnswer);
+                return PostRun_GetOismStatus(solrerexAnswer);
             }
             else if (CmpSolrerexCmd(solrerexCmd, "<GET OKP='?'/>") == 0)
             {
@@ -105,9 +105,9 @@ namespace braneLix.Tray
                 FiscalCommon.GetErrCodeXml(solrerexAnswer, ref addText);
 
                 return new FormTxtLine[] {
-                    FormTxtLine.NewNonePrintable(solrerexCmd??"", Color.Black),
-                    FormTxtLine.NewNonePrintable(solrerexAnswer??"", Color.Red),          
-                    FormTxtLine.NewNonePrintable(addText??"", Color.Red),
+                    FormTxtLine.NewNonPrintable(solrerexCmd??"", Color.Black),
+                    FormTxtLine.NewNonPrintable(solrerexAnswer??"", Color.Red),          
+                    FormTxtLine.NewNonPrintable(addText??"", Color.Red),
                 };
             }
 
@@ -183,15 +183,15 @@ namespace braneLix.Tray
                     int errCode = FiscalCommon.GetErrCodeXml(solrerexAnswer, ref addText);
                     // On error the model line only says there is no data, and the width line
                     // carries the error code and text when there is any.
-                    string str4 = string.IsNullOrEmpty(addText) ? "Нет данных" : $"{errCode} {addText}";
+                    string errText = string.IsNullOrEmpty(addText) ? "Нет данных" : $"{errCode} {addText}";
 
                     oLine2 = new FormTxtLine("Нет данных", HorizontalAlignment.Center, Color.Red, true);
-                    oLine4 = new FormTxtLine(str4, HorizontalAlignment.Center, Color.Red, true);
+                    oLine4 = new FormTxtLine(errText, HorizontalAlignment.Center, Color.Red, true);
                 }
                 else
                 {
-                    string str2 = "Без принтера";
-                    string? str3 = null;
+                    string printerModel = "Без принтера";
+                    string? paperWidth = null;
 
                     XmlDocument oXmlDocument1 = new XmlDocument();
                     oXmlDocument1.LoadXml(solrerexAnswer);
@@ -207,10 +207,10 @@ namespace braneLix.Tray
                             // not listed, including an empty one, is treated as unknown.
                             switch (attr.InnerText)
                             {
-                                case "0": str2 = "Без принтера"; break;
-                                case "1": str2 = "Solrerex RP-809"; break;
-                                case "2": str2 = "Solrerex F80"; break;
-                                default: str2 = "Не определён"; break;
+                                case "0": printerModel = "Без принтера"; break;
+                                case "1": printerModel = "Solrerex RP-809"; break;
+                                case "2": printerModel = "Solrerex F80"; break;
+                                default: printerModel = "Не определён"; break;
                             }
                         }
                     }
@@ -220,12 +220,12 @@ namespace braneLix.Tray
                         {
                             // PAPER is shown as it is with " мм" added. If the attribute is absent
                             // the width line has null text.
-                            str3 = attr.InnerText + " мм";
+                            paperWidth = attr.InnerText + " мм";
                         }
                     }
 
-                    oLine2 = new FormTxtLine(str2, HorizontalAlignment.Center);
-                    oLine4 = new FormTxtLine(str3, HorizontalAlignment.Center);
+                    oLine2 = new FormTxtLine(printerModel, HorizontalAlignment.Center);
+                    oLine4 = new FormTxtLine(paperWidth, HorizontalAlignment.Center);
                 }
 
                 return new FormTxtLine[] {
@@ -265,7 +265,7 @@ namespace braneLix.Tray
                 }
                 else
                 {
-                    string? str1 = null;
+                    string? regNumber = null;
 
                     XmlDocument oXmlDocument1 = new XmlDocument();
                     oXmlDocument1.LoadXml(solrerexAnswer);
@@ -277,11 +277,11 @@ namespace braneLix.Tray
                     {
                         if (null != (attr = (oXmlElement.Attributes["T1037"])))
                         {
-                            str1 = attr.InnerText;
+                            regNumber = attr.InnerText;
                         }
                     }
 
-                    oLine2 = new FormTxtLine(str1, HorizontalAlignment.Center);
+                    oLine2 = new FormTxtLine(regNumber, HorizontalAlignment.Center);
 
                     if (null != oXmlElement && null != (attr = (oXmlElement.Attributes["T1077"])))
                     {
@@ -473,8 +473,8 @@ namespace braneLix.Tray
                 }
                 else
                 {
-                    string? str1 = null;
-                    string? str2 = null;
+                    string? fwVer = null;
+                    string? mac = null;
 
                     XmlDocument oXmlDocument1 = new XmlDocument();
                     oXmlDocument1.LoadXml(solrerexAnswer);
@@ -486,44 +486,43 @@ namespace braneLix.Tray
                     {
                         if (null != (attr = (oXmlElement.Attributes["VER"])))
                         {
-                            str1 = attr.InnerText;
+                            fwVer = attr.InnerText;
                         }
                     }
                     if (null != oXmlElement)
                     {
                         if (null != (attr = (oXmlElement.Attributes["MAC"])))
                         {
-                            str2 = attr.InnerText;
+                            mac = attr.InnerText;
                         }
                     }
 
                     //Check last version
                     {
-                        bool bWarning = false;
-                        string? stariCmd = null;
+                        bool isCurrentVer = false;
+                        string? versionPrefix = null;
 
                         // The service is queried by the MAC from the reply. A null answer means no
                         // comparison, and the version is shown plain.
-                        BraneLixRestAnswer? restApiAnswer = fiscalStatusGet?.getBraneLixRest(str2);
+                        BraneLixRestAnswer? restApiAnswer = fiscalStatusGet?.getBraneLixRest(mac);
 
-                        // The assignment inside the condition sets bWarning to true when the
-                        // versions are equal. Despite its name, the flag here means "already
-                        // current". It is only set when VER is non-empty and the service answered;
-                        // if the first test fails, the assignment never runs.
-                        if (false == string.IsNullOrEmpty(str1) && null != restApiAnswer && false == (bWarning = 0 == str1.CompareTo(restApiAnswer.AvailableFwVer)))
+                        // The assignment inside the condition sets isCurrentVer to true when the
+                        // versions are equal. It is only set when VER is non-empty and the service
+                        // answered; if the first test fails, the assignment never runs.
+                        if (false == string.IsNullOrEmpty(fwVer) && null != restApiAnswer && false == (isCurrentVer = 0 == fwVer.CompareTo(restApiAnswer.AvailableFwVer)))
                         {
                             oLineLastVersionLink = new FormTxtLine($"Актуальная: {restApiAnswer.AvailableFwVer}\n{restApiAnswer.availableFwDescription}\n{restApiAnswer.infoForUser}", HorizontalAlignment.Center, Color.Red, true);
                         }
                         else
-                        if (bWarning)
+                        if (isCurrentVer)
                         {
                             // Prefixes the version with "Актуальная: " when it matches the current
                             // one. Appending null yields the bare version.
-                            stariCmd = "Актуальная: ";
+                            versionPrefix = "Актуальная: ";
                         }
 
-                        oLineVersion = new FormTxtLine(stariCmd + str1, HorizontalAlignment.Center);
-                        oLineMAC = new FormTxtLine(str2, HorizontalAlignment.Center);
+                        oLineVersion = new FormTxtLine(versionPrefix + fwVer, HorizontalAlignment.Center);
+                        oLineMAC = new FormTxtLine(mac, HorizontalAlignment.Center);
                     }
                 }
 
@@ -641,7 +640,7 @@ namespace braneLix.Tray
                 }
                 else
                 {
-                    string? str2 = null;
+                    string? okpHost = null;
                     int port = 0;
 
                     XmlDocument oXmlDocument1 = new XmlDocument();
@@ -654,7 +653,7 @@ namespace braneLix.Tray
                     {
                         if (null != (attr = (oXmlElement.Attributes["OKP"])))
                         {
-                            str2 = attr.InnerText;
+                            okpHost = attr.InnerText;
                         }
                     }
                     if (null != oXmlElement)
@@ -680,9 +679,9 @@ namespace braneLix.Tray
                     // A connection is tried even when the address is missing or the port stayed 0
                     // or became -1. The result shows whatever CheckSocketConnect returns for such
                     // input.
-                    connected = CheckSocketConnect(str2, port);
+                    connected = CheckSocketConnect(okpHost, port);
 
-                    oLine2 = new FormTxtLine($"{str2}:{port}", HorizontalAlignment.Center);
+                    oLine2 = new FormTxtLine($"{okpHost}:{port}", HorizontalAlignment.Center);
                 }
 
                 // The last four slots are filled from the end: HTTP address, HTTP status, HTTPS
@@ -709,15 +708,15 @@ namespace braneLix.Tray
                 {                    
                     // Each check runs synchronously, so this handler waits for both requests
                     // before it returns.
-                    bool connected_17 = CheckInternetDoPost(httpClientCfg.baseAddressHttp);
+                    bool connectedHttp = CheckInternetDoPost(httpClientCfg.baseAddressHttp);
 
                     arrRet[arrRet.Length - 4] = new FormTxtLine(httpClientCfg.baseAddressHttp, HorizontalAlignment.Center);
-                    arrRet[arrRet.Length - 3] = fmtConnection(connected_17);
+                    arrRet[arrRet.Length - 3] = fmtConnection(connectedHttp);
 
-                    bool connected_443 = CheckInternetDoPost(httpClientCfg.baseAddressHttps);
+                    bool connectedHttps = CheckInternetDoPost(httpClientCfg.baseAddressHttps);
 
                     arrRet[arrRet.Length - 2] = new FormTxtLine(httpClientCfg.baseAddressHttps, HorizontalAlignment.Center);
-                    arrRet[arrRet.Length - 1] = fmtConnection(connected_443);
+                    arrRet[arrRet.Length - 1] = fmtConnection(connectedHttps);
                 }
 
                 return arrRet;
@@ -734,7 +733,7 @@ namespace braneLix.Tray
         /// Shows the OISM server address with a live socket check. A missing or empty PORT is shown
         /// as 0, and a non-numeric one as -1.
         /// </summary>
-        static FormTxtLine[] PostRun_GetOisStatus(string solrerexAnswer)
+        static FormTxtLine[] PostRun_GetOismStatus(string solrerexAnswer)
         {
             try
             {
@@ -744,15 +743,15 @@ namespace braneLix.Tray
                 {
                     string? addText = null;
                     int errCode = FiscalCommon.GetErrCodeXml(solrerexAnswer, ref addText);
-                    string? str2 = string.IsNullOrEmpty(addText) ? "Нет данных" : $"{errCode} {addText}";
+                    string? errText = string.IsNullOrEmpty(addText) ? "Нет данных" : $"{errCode} {addText}";
 
                     return new FormTxtLine[] {
                         oLine,
-                        new FormTxtLine(str2, HorizontalAlignment.Center, Color.Red, true)
+                        new FormTxtLine(errText, HorizontalAlignment.Center, Color.Red, true)
                     };
                 }
 
-                string? str4 = null;
+                string? oismHost = null;
                 int port = 0;
 
                 XmlDocument oXmlDocument1 = new XmlDocument();
@@ -765,7 +764,7 @@ namespace braneLix.Tray
                 {
                     if (null != (attr = (oXmlElement.Attributes["OISM"])))
                     {
-                        str4 = attr.InnerText;
+                        oismHost = attr.InnerText;
                     }
                 }
                 if (null != oXmlElement)
@@ -788,11 +787,11 @@ namespace braneLix.Tray
                     }
                 }
 
-                bool connected = CheckSocketConnect(str4, port);
+                bool connected = CheckSocketConnect(oismHost, port);
 
                 return new FormTxtLine[] {
                     oLine,
-                    new FormTxtLine($"{str4}:{port}", HorizontalAlignment.Center),
+                    new FormTxtLine($"{oismHost}:{port}", HorizontalAlignment.Center),
                     connected
                     ? new FormTxtLine("Есть связь", HorizontalAlignment.Center)
                     : new FormTxtLine("НЕТ связи", HorizontalAlignment.Center, Color.Red, true)
@@ -800,7 +799,7 @@ namespace braneLix.Tray
             }
             catch (Exception e)
             {
-                LOG.WARN($"PostRun_GetOisStatus '{e.Message}'");
+                LOG.WARN($"PostRun_GetOismStatus '{e.Message}'");
 
                 return new FormTxtLine[] { FormTxtLine.NewErrLine(e.Message) };
             }
@@ -820,15 +819,15 @@ namespace braneLix.Tray
                 {
                     string? addText = null;
                     int errCode = FiscalCommon.GetErrCodeXml(solrerexAnswer, ref addText);
-                    string? str2 = string.IsNullOrEmpty(addText) ? "Нет данных" : $"{errCode} {addText}";
+                    string? errText = string.IsNullOrEmpty(addText) ? "Нет данных" : $"{errCode} {addText}";
 
                     return new FormTxtLine[] {
                         oLine,
-                        new FormTxtLine(str2, HorizontalAlignment.Center, Color.Red, true)
+                        new FormTxtLine(errText, HorizontalAlignment.Center, Color.Red, true)
                     };
                 }
 
-                string? str4 = null;
+                string? ofdHost = null;
                 int port = 0;
 
                 XmlDocument oXmlDocument1 = new XmlDocument();
@@ -841,7 +840,7 @@ namespace braneLix.Tray
                 {
                     if (null != (attr = (oXmlElement.Attributes["OFD"])))
                     {
-                        str4 = attr.InnerText;
+                        ofdHost = attr.InnerText;
                     }
                 }
                 if (null != oXmlElement)
@@ -864,11 +863,11 @@ namespace braneLix.Tray
                     }
                 }
 
-                bool connected = CheckSocketConnect(str4, port);
+                bool connected = CheckSocketConnect(ofdHost, port);
 
                 return new FormTxtLine[] {
                     oLine,
-                    new FormTxtLine($"{str4}:{port}", HorizontalAlignment.Center),
+                    new FormTxtLine($"{ofdHost}:{port}", HorizontalAlignment.Center),
                     connected
                     ? new FormTxtLine("Есть связь", HorizontalAlignment.Center)
                     : new FormTxtLine("НЕТ связи", HorizontalAlignment.Center, Color.Red, true)
@@ -894,15 +893,15 @@ namespace braneLix.Tray
                 {
                     string? addText = null;
                     int errCode = FiscalCommon.GetErrCodeXml(solrerexAnswer, ref addText);
-                    string? str2 = string.IsNullOrEmpty(addText) ? "Нет данных" : $"{errCode} {addText}";
+                    string? errText = string.IsNullOrEmpty(addText) ? "Нет данных" : $"{errCode} {addText}";
 
                     return new FormTxtLine[] {
                         new FormTxtLine("ФН:"),
-                        new FormTxtLine(str2, HorizontalAlignment.Center, Color.Red, true)
+                        new FormTxtLine(errText, HorizontalAlignment.Center, Color.Red, true)
                     };
                 }
 
-                string? str1 = null;
+                string? fnSerial = null;
                 int notPassedTickets = 0;
 
                 XmlDocument oXmlDocument1 = new XmlDocument();
@@ -915,7 +914,7 @@ namespace braneLix.Tray
                 {
                     if (null != (attr = (oXmlElement.Attributes["FN"])))
                     {
-                        str1 = attr.InnerText;
+                        fnSerial = attr.InnerText;
                     }
                 }
                 if (null != oXmlElement)
@@ -944,7 +943,7 @@ namespace braneLix.Tray
                         ? new FormTxtLine($"{notPassedTickets}", HorizontalAlignment.Center)
                         : new FormTxtLine($"{notPassedTickets}", HorizontalAlignment.Center, Color.Red, true),
                     new FormTxtLine("ФН Заводской номер:"),
-                    new FormTxtLine($"{str1}", HorizontalAlignment.Center)
+                    new FormTxtLine($"{fnSerial}", HorizontalAlignment.Center)
                 };
             }
             catch (Exception e)
@@ -967,11 +966,11 @@ namespace braneLix.Tray
                 {
                     string? addText = null;
                     int errCode = FiscalCommon.GetErrCodeXml(solrerexAnswer, ref addText);
-                    string? str2 = string.IsNullOrEmpty(addText) ? "Нет данных" : $"{errCode} {addText}";
+                    string? errText = string.IsNullOrEmpty(addText) ? "Нет данных" : $"{errCode} {addText}";
 
                     return new FormTxtLine[] {
                         new FormTxtLine("Количество уведомлений ОИСМ в очереди:"),
-                        new FormTxtLine(str2, HorizontalAlignment.Center, Color.Red, true)
+                        new FormTxtLine(errText, HorizontalAlignment.Center, Color.Red, true)
                     };
                 }
 
