@@ -13,14 +13,14 @@ public class BraneLixWebThread(BraneLixRestClient restClient, FiscalStatusServic
     readonly StopRequired stopRequired = new();
     Thread? thread;
 
-    public void postWebInfo(SolrerexWebInfo webInfo) => webInfos.Enqueue(webInfo);
+    public void queueWebInfo(SolrerexWebInfo webInfo) => webInfos.Enqueue(webInfo);
 
     public void Start()
     {
         thread = new Thread(() =>
         {
             while (!stopRequired.isStopRequired())
-                if (!postWebInfos() & !downloadBlock())
+                if (!postNextWebInfo() & !downloadBlock())
                     Thread.Sleep(200);
         }) { IsBackground = true, Name = "Web" };
         thread.Start();
@@ -31,7 +31,7 @@ public class BraneLixWebThread(BraneLixRestClient restClient, FiscalStatusServic
     public void Join() => thread?.Join(35000);
 
     /// <summary>The answer is kept for the register: available FW, user info, licence.</summary>
-    bool postWebInfos()
+    bool postNextWebInfo()
     {
         if (!webInfos.TryDequeue(out SolrerexWebInfo? webInfo))
             return false;

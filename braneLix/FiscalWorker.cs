@@ -45,8 +45,7 @@ public class FiscalWorker
 
     public FiscalWorker(SocketPort2Fiscal fiscal, FiscalComPortNames comPorts_, FiscalComFlashTime flashTime, IFiscalSerialPort serialPort_)
     {
-        StopRequired stop = stopRequired;
-        status = new FiscalThreadStatus(ref stop, fiscal, flashTime);
+        status = new FiscalThreadStatus(ref stopRequired, fiscal, flashTime);
         comPorts = comPorts_;
         serialPort = serialPort_;
         piotService = new PiotService(fiscal.PiotPort);
@@ -236,7 +235,7 @@ public class FiscalWorker
         {
             lastWebInfo = FiscalCommon.GetTickMillis();
             if (FiscalCmd.ReadWebInfo(serialPort, status.FiscalMac) is { } webInfo)
-                webThread.postWebInfo(webInfo);
+                webThread.queueWebInfo(webInfo);
         }
         if (status.pullSolrerexLicense() is { } license)
             FiscalCmd.SetSolrerexLicense(license.activeSolrerexLicense, serialPort);
@@ -319,7 +318,7 @@ public class FiscalWorker
         string payload;
         try
         {
-            payload = JsonFormatter.Default.Format(piotAnswer(piot, request));
+            payload = JsonFormatter.Default.Format(buildPiotAnswer(piot, request));
         }
         catch (Exception e)
         {
@@ -329,7 +328,7 @@ public class FiscalWorker
         piot.SendResponse(request.Kind + 1, payload);
     }
 
-    IMessage piotAnswer(PiotService piot, KktFrame request)
+    IMessage buildPiotAnswer(PiotService piot, KktFrame request)
     {
         switch (request.Kind)
         {

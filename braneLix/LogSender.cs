@@ -1,7 +1,5 @@
-using System;
 using System.IO;
 using System.IO.Compression;
-using System.Linq;
 using System.Net.Http;
 using System.Text.Json;
 using System.Text.RegularExpressions;
@@ -48,8 +46,8 @@ namespace braneLix
         }
 
         /// <summary>
-        /// Zip of the *.log files in dir, read while the program keeps writing them; realSn, the
-        /// register they are sent for, is named by the caller in the archive's file name.
+        /// Zip of the *.log files in dir, read while the program keeps writing them. realSn is not
+        /// read: the caller names the register (kkm) in the archive's file name.
         /// </summary>
         public static byte[] BuildZip(string dir, string realSn)
         {

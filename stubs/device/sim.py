@@ -39,9 +39,9 @@ WRONG = err(450, 'Неправильный запрос')
 
 
 class Register:
-    def __init__(self, a, log):
-        self.a, self.log = a, log
-        digits = re.sub(r'\D', '', a.serial) or '0'
+    def __init__(self, args, log):
+        self.args, self.log = args, log
+        digits = re.sub(r'\D', '', args.serial) or '0'
         self.fn = ('99' + digits.zfill(14))[-16:]
         self.started = datetime.datetime.now()
         self.reg = {'T1041': self.fn, 'T1037': digits.zfill(16)[-16:], 'T1018': digits.zfill(10)[-10:],
@@ -56,7 +56,7 @@ class Register:
         self.t2106 = None
         self.flash = None      # {'len', 'crc', 'img', 'got', 'ok'}
         self.printed = []      # lines of the last closed document, printed by PRINT
-        for _ in range(a.notices):
+        for _ in range(args.notices):
             self.queue_all()
 
     # --- notices -------------------------------------------------------------------------
@@ -97,7 +97,7 @@ class Register:
         return (q[0][0], self.date(q[0][1]), q[0][1].strftime('%H:%M')) if q else (0, '', '')
 
     def host(self, name):
-        return f"<OK {name}='{self.a.fdo_host}' PORT='{self.a.fdo_port + ('OFD', 'OISM', 'OKP').index(name)}'" + (" CLIENT='1'/>" if name == 'OFD' else '/>')
+        return f"<OK {name}='{self.args.fdo_host}' PORT='{self.args.fdo_port + ('OFD', 'OISM', 'OKP').index(name)}'" + (" CLIENT='1'/>" if name == 'OFD' else '/>')
 
     # --- commands ------------------------------------------------------------------------
     def handle(self, text):
@@ -112,7 +112,7 @@ class Register:
         return fn(attrs.get(first, '').upper(), attrs, body) if fn else WRONG
 
     def cmd_GET_VER(self, v, a, b):
-        return f"<OK VER='{self.a.ver}' MAC='{self.a.mac}' SERIAL='{self.a.serial}'/>"
+        return f"<OK VER='{self.args.ver}' MAC='{self.args.mac}' SERIAL='{self.args.serial}'/>"
 
     def cmd_GET_DATE(self, v, a, b):
         now = datetime.datetime.now()
@@ -165,7 +165,7 @@ class Register:
         ver = re.search(rb'\d+\.\d+\.\d+', img[:64])
         self.log(f"install FW image {len(img)} bytes CRC32={zlib.crc32(img):08X}" + (f" version {ver.group().decode()}" if ver else ''))
         if ver:
-            self.a.ver = ver.group().decode()
+            self.args.ver = ver.group().decode()
         self.flash = None
         return "<OK/>"
 

@@ -11,7 +11,6 @@ Every exchange is logged to stderr.
 """
 import argparse
 import os
-import socket
 import socketserver
 import struct
 import sys
@@ -54,7 +53,7 @@ class Handler(socketserver.BaseRequestHandler):
             sock.sendall(SIGNATURES[kind] + answer_header + answer_body)
             log(f"{kind} {self.client_address[0]}:{self.client_address[1]} request sign={sign.hex().upper()} "
                 f"header={header.hex().upper()} body={body_len} bytes -> answer body={answer_body.hex().upper()}")
-        except (OSError, ConnectionError) as e:
+        except OSError as e:
             log(f"{kind} {self.client_address[0]}:{self.client_address[1]} failed: {e}")
 
 

@@ -19,7 +19,7 @@ int ShowWindow(void *hwnd, int cmd) { (void)hwnd; (void)cmd; return 0; }
 
 int DestroyIcon(void *icon) { return icon != NULL && GdipDisposeImage(icon) == 0; }
 
-/* The program's icon: a plain square, one per requested slot. */
+/* The program's icon: a plain square, at most one of each size. */
 unsigned int ExtractIconEx(const char *file, int index, void **large, void **small, unsigned int count)
 {
     static uintptr_t token;
@@ -42,9 +42,4 @@ unsigned int ExtractIconEx(const char *file, int index, void **large, void **sma
         }
     }
     return made;
-}
-
-unsigned int ExtractIconExA(const char *file, int index, void **large, void **small, unsigned int count)
-{
-    return ExtractIconEx(file, index, large, small, count);
 }

@@ -1,6 +1,5 @@
 using System.Net;
 using System.Net.Sockets;
-using System.Text.RegularExpressions;
 using braneLix;
 using selteVan;
 using Xunit;
@@ -55,13 +54,14 @@ public class FdoTests
     {
         var port = new FakeFiscalPort();
         bool loaded = false;
+        string load() { loaded = true; return "<OK/>"; }
         port.Answer = cmd => cmd switch
         {
             "<GET OFD='?'/>" => $"<OK OFD='127.0.0.1' PORT='{operatorPort}' CLIENT='1'/>",
             "<GET INFO='O'/>" => $"<OK COUNT='{(loaded ? 0 : 1)}' FIRST='{(loaded ? 0 : 1)}' DATE='2026-12-14' TIME='10:00'/>",
             "<DO OFD='BEGIN'/>" => $"<OK LENGTH='{Notice.Length}'/>",
             _ when cmd.StartsWith("<DO OFD='READ'") => readChunk(cmd),
-            _ when cmd.StartsWith("<DO OFD='LOAD'") => (loaded = true) ? "<OK/>" : "",
+            _ when cmd.StartsWith("<DO OFD='LOAD'") => load(),
             _ => port.Default(cmd),
         };
         return port;

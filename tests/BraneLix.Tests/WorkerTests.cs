@@ -1,4 +1,3 @@
-using System.Collections.Concurrent;
 using System.Net.Sockets;
 using System.Text;
 using System.Xml;
@@ -81,7 +80,8 @@ public class WorkerTests
     [Fact]
     public void InfoWindowPackRunsCommandByCommand()
     {
-        var port = new FakeFiscalPort { Answer = cmd => cmd == "<GET PRINTER='?'/>" ? "<OK PAPER='80'/>" : new FakeFiscalPort().Default(cmd) };
+        var port = new FakeFiscalPort();
+        port.Answer = cmd => cmd == "<GET PRINTER='?'/>" ? "<OK PAPER='80'/>" : port.Default(cmd);
         var worker = new FiscalWorker(new SocketPort2Fiscal(Net.FreePort(), 1, port.Mac), new FiscalComPortNames(), new FiscalComFlashTime(), port);
         var pack = new FiscalCmdPack();
         pack.addSolrerexCmd("<GET PRINTER='?'/>");
