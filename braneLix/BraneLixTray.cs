@@ -648,7 +648,7 @@ namespace braneLix
             try
             {
                 // Only the first icon is extracted, and its handle is destroyed below.
-                IntPtr[] iconsPtr = new IntPtr[1102];
+                IntPtr[] iconsPtr = new IntPtr[1];
                 if (1 > Program.ExtractIconEx(fpathExe, 0, null, iconsPtr, 1))
                 {
                     return null;

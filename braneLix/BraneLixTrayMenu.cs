@@ -67,8 +67,8 @@ namespace braneLix
             // Takes a snapshot, so registers added while the menu is being built only appear on
             // the next build.
             var arrFiscalMenuItems = fiscalMac2MenuItems.Values.ToArray();
-            foreach (var i in arrFiscalMenuItems)
-                currMenu.Items.Add(i.mitem);
+            foreach (var item in arrFiscalMenuItems)
+                currMenu.Items.Add(item.mitem);
 
             // Where the separator goes depends on the register list: after the register items with
             // find-and-add below it, or straight after find-and-add when there are no registers.
